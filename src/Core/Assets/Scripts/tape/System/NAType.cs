@@ -1,0 +1,4 @@
+public enum NAType
+{
+    craft, build, nest, cut, grade, food, fullgrade, lastseed
+}
