@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Scaleform;
 
-public delegate void PlayerItemsHandler();
 
 public class CameraMovie : SFCamera
 {
