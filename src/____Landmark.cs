@@ -325,7 +325,7 @@ public class Landmark : MonoBehaviour
             myRoot = r;
             break;
         }
-        if (myRoot < 0 || (myRoot == Landmark.instance.beachRoot && (type == PlaceType.lamp || type == PlaceType.decor || (type == PlaceType.square && !unName.Contains("_bar")))))
+        if (myRoot < 0 || (myRoot == Landmark.instance.beachRoot && (type == PlaceType.lamp || type == PlaceType.decor || (type == PlaceType.shop && !unName.Contains("_bar")))))
             return new Vector2(-1f, 0f);
 
         List<TownPlace> currentSlots;

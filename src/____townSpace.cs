@@ -26,7 +26,7 @@ public class TownPlace
             width = Mathf.Min((int)place.shape.x, (int)place.shape.y);
         }
 
-        if (type == PlaceType.square)
+        if (type == PlaceType.shop)
         {
             this.rotated = Visuals.GetMember("reverse").GetBool();
             if (place.shape.x != place.shape.y)

@@ -25,7 +25,7 @@ public class Traning
         handyData = arrowFace.GetMember("dataProvider");
         types = new Dictionary<TranStates, WaitFor>();
 
-        for (TranStates i = TranStates.NONE; i <= TranStates.NEW_THINGS_6; i++)
+        for (TranStates i = TranStates.NONE; i <= TranStates.END_TRANING; i++)
             types.Add(i, WaitFor.self);
 
         types[TranStates.HARVEST_1] = WaitFor.point;
@@ -150,7 +150,7 @@ public class Traning
         return mCurState == TranStates.BUILDMOVE_1 && posx == (int)movePlace.x && posy == (int)movePlace.y ||
             mCurState == TranStates.BUILD_3 && posx == (int)feedPlace.x && posy == (int)feedPlace.y;
     }
-    public static void call(bool action, string what = "")
+    public static void call(bool action = false, string what = "")
     {
         if (!isActive) return;
 

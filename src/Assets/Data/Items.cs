@@ -81,7 +81,7 @@ public class Items : MonoBehaviour
 	{
 		foreach(ItemType type in instance.types)
 		{
-			if (type.category == ItemCategory.RESOURCE)
+			if (type.category == ItemCategory.SEED)
 			{
 				type.iconID += resID;
 			}

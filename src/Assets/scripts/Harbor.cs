@@ -32,8 +32,8 @@ public class Harbor : MonoBehaviour {
 	}
 
     public static void init(){
-        rewardExp = new ItemFly("exp", Hotel.level, PlayerEntities.premade[(int)EntityTypes.HOTEL], true);
-        rewardCoin = new ItemFly("coin", Hotel.profit, PlayerEntities.premade[(int)EntityTypes.HOTEL], true);
+        rewardExp = new ItemFly("exp", Hotel.level, PlayerEntities.premade[(int)premadeObject.Hotel], true);
+        rewardCoin = new ItemFly("coin", Hotel.profit, PlayerEntities.premade[(int)premadeObject.Hotel], true);
         if (!Traning.isActive){
             if (nextShip <= Clocks.time){
                 nextShip = -1;
@@ -43,7 +43,7 @@ public class Harbor : MonoBehaviour {
                 instance.ship.Visuals.Invoke("moveTo", (int)instance.shipStart.x, (int)instance.shipStart.y, 0);
                 instance.ship.pos = instance.shipStart;
                 phase = 3;
-                PlayerEntities.premade[(int)EntityTypes.PORT].Invoke("bubble", 3, 1);
+                PlayerEntities.premade[(int)premadeObject.Port].Invoke("bubble", 3, 1);
             }
         }
         Clocks.stepUpdate += Harbor.check;
@@ -80,7 +80,7 @@ public class Harbor : MonoBehaviour {
 			instance.ship.pos = Vector2.MoveTowards(instance.shipStart, instance.shipStay, Mathf.Min(dist, 2500 * CameraMovie.currentZoom - 150));
 			instance.ship.Visuals.Invoke("playAnim", "p_move", true);
 			MovementHandler.movers.Add(new SingleMover(instance.ship, moveArrival, false));
-			PlayerEntities.premade[(int)EntityTypes.PORT].Invoke("bubble", -1, 1);
+			PlayerEntities.premade[(int)premadeObject.Port].Invoke("bubble", -1, 1);
 		}
 	}
 
@@ -127,7 +127,7 @@ public class Harbor : MonoBehaviour {
 		} else if (phase == 2){
 			ship.Visuals.Invoke("moveTo", (int)shipStart.x, (int)shipStart.y, 0);
 			ship.pos = shipStart;
-			PlayerEntities.premade[(int)EntityTypes.PORT].Invoke("bubble", 3, 1);
+			PlayerEntities.premade[(int)premadeObject.Port].Invoke("bubble", 3, 1);
 			phase = 3;
 			nextShip = -1;
 			if (GUID.portMenu.GetMember("isOpen").GetBool()){
@@ -168,8 +168,8 @@ public class Harbor : MonoBehaviour {
         addSteps = Mobs.instance.walkers;
         tourMove = addSteps;
         if (!revert){
-            PlayerItems.AddItem("coin", Hotel.profit * tourMove, PlayerEntities.premade[(int)EntityTypes.HOTEL], false);
-            PlayerItems.AddItem("exp", Hotel.level * tourMove, PlayerEntities.premade[(int)EntityTypes.HOTEL], false);
+            PlayerItems.AddItem("coin", Hotel.profit * tourMove, PlayerEntities.premade[(int)premadeObject.Hotel], false);
+            PlayerItems.AddItem("exp", Hotel.level * tourMove, PlayerEntities.premade[(int)premadeObject.Hotel], false);
             nextShip = Clocks.time + wait * 60;
         }
 		for (int i = 0; i < addSteps; i++){
@@ -225,7 +225,7 @@ public class Harbor : MonoBehaviour {
 		instance.ship.pos = new Vector2(instance.shipStay.x, instance.shipStay.y - 720);
 		instance.ship.Visuals.Invoke("moveTo", (int)instance.ship.pos.x, (int)instance.ship.pos.y, 0);
 		instance.ship.Visuals.Invoke("playAnim", "p_move", true);
-		PlayerEntities.premade[(int)EntityTypes.PORT].Invoke("bubble", -1, 1);
+		PlayerEntities.premade[(int)premadeObject.Port].Invoke("bubble", -1, 1);
 		nextShip = -1;
 		List<Vector2> moveArrival = new List<Vector2>();
 		moveArrival.Add(instance.shipStay);
@@ -237,7 +237,7 @@ public class Harbor : MonoBehaviour {
 		instance.ship.pos = instance.shipStay;
 		instance.ship.Visuals.Invoke("moveTo", (int)instance.ship.pos.x, (int)instance.ship.pos.y, 0);
 		instance.ship.Visuals.Invoke("playAnim", "p_stay", false);
-		PlayerEntities.premade[(int)EntityTypes.PORT].Invoke("bubble", -1, 1);
+		PlayerEntities.premade[(int)premadeObject.Port].Invoke("bubble", -1, 1);
 		nextShip = -1;
 	}
 }

@@ -42,10 +42,10 @@ public class Hotel : MonoBehaviour {
 			bool firstTime = instance.hotelLevel == 0;
 			bool secondTimeIn = instance.hotelLevel <= 1 && !(value < 2);
 			instance.hotelLevel = value;
-			PlayerEntities.premade[(int)EntityTypes.HOTEL].Invoke("playAnim", "stage" + instance.hotelLevel);
-			PlayerEntities.premade[(int)EntityTypes.SIGN].Invoke("playAnim", "stage" + instance.hotelLevel);
-			PlayerEntities.premade[(int)EntityTypes.SIGN].SetMember("width", 260);
-			PlayerEntities.premade[(int)EntityTypes.SIGN].SetMember("length", 630);
+			PlayerEntities.premade[(int)premadeObject.Hotel].Invoke("playAnim", "stage" + instance.hotelLevel);
+			PlayerEntities.premade[(int)premadeObject.Hoteldec].Invoke("playAnim", "stage" + instance.hotelLevel);
+			PlayerEntities.premade[(int)premadeObject.Hoteldec].SetMember("width", 260);
+			PlayerEntities.premade[(int)premadeObject.Hoteldec].SetMember("length", 630);
 			if (Harbor.rewardExp != null){
 				Harbor.rewardExp.count = instance.hotelLevel;
 			}
@@ -53,8 +53,8 @@ public class Hotel : MonoBehaviour {
 				Harbor.rewardCoin.count = Hotel.profit;
 			}
 			if (Harbor.phase == 5){
-				PlayerItems.AddItem("coin", (Hotel.profit - instance.levelStats[instance.hotelLevel - 1].profit) * Harbor.tourMove, PlayerEntities.premade[(int)EntityTypes.HOTEL], false);
-				PlayerItems.AddItem("exp", Harbor.tourMove, PlayerEntities.premade[(int)EntityTypes.HOTEL], false);
+				PlayerItems.AddItem("coin", (Hotel.profit - instance.levelStats[instance.hotelLevel - 1].profit) * Harbor.tourMove, PlayerEntities.premade[(int)premadeObject.Hotel], false);
+				PlayerItems.AddItem("exp", Harbor.tourMove, PlayerEntities.premade[(int)premadeObject.Hotel], false);
 			}
             if (firstTime){
                 Plant premadeMaple = (Plant)Entities.GetEntityPrefab("plmnc");

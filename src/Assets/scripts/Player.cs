@@ -247,7 +247,7 @@ public class Player: MonoBehaviour
 		NerdFlurry.log("Logged today", NerdFlurry.userLevel()+NerdFlurry.userCoins()+NerdFlurry.userRubies()+NerdFlurry.gNum("Total payment", totalPayment)+NerdFlurry.gNum("Days silent", daysMiss-1), false);
 
 		// not in tutorial
-		if(savedTraning!=TranStates.NONE  &&  savedTraning<TranStates.TOLGA_START)
+		if(savedTraning!=TranStates.NONE  &&  savedTraning<TranStates.END_TRANING)
 			return;
 		
 		Landmark.spawnGarbage(daysMiss);

@@ -414,7 +414,7 @@ public class PlayerItems : MonoBehaviour
 		}
 	}
 
-	public static ItemFly AddItem(string pName, int count, Scaleform.Value from, bool now = true)
+	public static ItemFly AddItem(string pName, int count, Scaleform.Value from = null, bool now = true)
 	{
 		if (pName == null || pName == string.Empty) return null;
 		ItemFly fly = null;
@@ -467,7 +467,7 @@ public class PlayerItems : MonoBehaviour
 	/// <summary>
 	/// price > 0
 	/// </summary>
-	public static bool RemoveItem(string pName, int rate, Scaleform.Value vis, string statTag = "")
+	public static bool RemoveItem(string pName, int rate, Scaleform.Value vis = null, string statTag = "")
 	{
 		if (pName == null || pName == string.Empty) return false;
 

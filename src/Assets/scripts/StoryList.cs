@@ -43,7 +43,7 @@ public class StoryItem
 		{
 			icon = Items.GetItemType(name).iconID;
 		}
-		else if ((type == QuestType.T_null) || (type == QuestType.TownState))
+		else if ((type == QuestType.Entity) || (type == QuestType.TownState))
 		{
 			icon = Entities.GetEntityPrefab(name).iconID;
 		}
@@ -94,7 +94,7 @@ public class StoryQuest
 	{
 		for (int i = 0; i < request.Count; i++)
 		{
-			if (request[i].progress > 0 && request[i].type != QuestType.T_null) return true;
+			if (request[i].progress > 0 && request[i].type != QuestType.Entity) return true;
 		}
 		return false;
 	}
@@ -113,7 +113,7 @@ public class StoryQuest
 		if (Visuals == null) return;
 
 		bool complete = checkDone();
-		if (madeBy != qGenType.SIMPLE && !complete)
+		if (madeBy != qGenType.story && !complete)
 		{
 			Visuals.SetMember("imgMark", 10);
 		}
@@ -134,7 +134,7 @@ public class StoryQuest
 			Visuals.SetMember("imgMark", 0);
 		}
 
-		if (madeBy != qGenType.SIMPLE)
+		if (madeBy != qGenType.story)
 		{
 			Visuals.SetMember("txtTime", Clocks.secToStr(timer - Clocks.time));
 		}

@@ -433,7 +433,7 @@ public class InterfaceMC : Scaleform.Movie {
 		for (uint i = 0, n = (uint)UnityEngine.Mathf.Min(toInvite.GetArraySize(), 48); i < n; i++) {
 			string ID = toInvite.GetElement(i).GetString();
 			if (Friends.instance.friends.ContainsKey(ID)
-				&& Friends.instance.friends[ID].inviteState == friendInviteState.NOT_INVITED) {//send only to not invited					
+				&& Friends.instance.friends[ID].inviteState == friendInviteState.NONE) {//send only to not invited					
 				Friends.instance.friends[ID].inviteState = friendInviteState.SENT;
 				forPost += (forPost == string.Empty ? string.Empty : ",") + ID;
 			}

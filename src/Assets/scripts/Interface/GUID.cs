@@ -933,7 +933,7 @@ public class GUID
         questMenu.GetMember("txtExp").SetMember("text", quest.exp.ToString());
         questMenu.GetMember("txtCurrency").SetMember("text", quest.reward.ToString());
         // Проставляем иконку в окне
-        if (quest.madeBy == QuestBy.Story)
+        if (quest.madeBy == qGenType.story)
         {
             questMenu.GetMember("icoCurrency").SetMember("numIcon", 1);
         }
@@ -943,7 +943,7 @@ public class GUID
         }
 
         // Если квест выполнен, или его сделала история скрываем таймер
-        if (quest.madeBy == QuestBy.Story || quest.checkDone())
+        if (quest.madeBy == qGenType.story || quest.checkDone())
         {
             questMenu.GetMember("icoTimer").SetMember("alpha", 0);
             questMenu.GetMember("txtTimecom").SetMember("text", string.Empty);
@@ -988,7 +988,7 @@ public class GUID
             string s = "qt_" + quest.request[i].type.ToString();
             // Приписывваем детали
             // Для построек проверяем тип
-            if (quest.request[i].type == QuestType.Build)
+            if (quest.request[i].type == QuestType.Entity)
             {
                 if (quest.request[i].name.StartsWith("tr_"))
                 {
@@ -1036,7 +1036,7 @@ public class GUID
                         
             if (quest.request[i].count > quest.request[i].progress)
             {                
-                if (quest.request[i].type == QuestType.Build && !quest.request[i].name.StartsWith("gb_") && !quest.request[i].name.StartsWith("tr_"))
+                if (quest.request[i].type == QuestType.Entity && !quest.request[i].name.StartsWith("gb_") && !quest.request[i].name.StartsWith("tr_"))
                 {
                     cur.SetMember("txtPrice", ((quest.request[i].count - quest.request[i].progress)*5).ToString());
                 }

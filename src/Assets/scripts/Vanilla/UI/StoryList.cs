@@ -56,7 +56,7 @@ public class StoryList : MonoBehaviour
         bool redraw = false, recheck = false;
         for (int i = 0; i < Mathf.Min(3, activeQuests.Count); i++)
         {   // Update timers & special
-            if (activeQuests[i].madeBy == qGenType.bug || activeQuests[i].checkDone()) continue;
+            if (activeQuests[i].madeBy == qGenType.story || activeQuests[i].checkDone()) continue;
             if (activeQuests[i].timer < Clocks.time)
             {   // Remove and update list
                 recheck = true;
@@ -386,7 +386,7 @@ public class StoryList : MonoBehaviour
         gamGam.dropType = false;
         gamGam.goFly();
         // Pick currency. If special
-        if (lastSeen.madeBy == qGenType.bug) gamGam = PlayerItems.AddItem("ruby", lastSeen.reward, targetButt);
+        if (lastSeen.madeBy == qGenType.story) gamGam = PlayerItems.AddItem("ruby", lastSeen.reward, targetButt);
         else
         {
             gamGam = PlayerItems.AddItem("coin", lastSeen.reward, targetButt);

@@ -713,7 +713,7 @@ public class Entity : EntityBase
                 if (hasItem == es.requiredItems[i].count)
                 {
                     ItemType it = Items.GetItemType(es.requiredItems[i].typeName);
-                    if (it.plantable && it.category == ItemCategory.FISH)
+                    if (it.plantable && it.category == ItemCategory.SEED)
                         hasSeeds.Add(it.name);
                 }
         }
