@@ -14,7 +14,7 @@ public class JSONObject
 	public List<string> keys = new List<string>();
 	public string str;
 	public float n;
-	bool b;
+	public bool b;
 
 	public JSONObject(Type t)
 	{

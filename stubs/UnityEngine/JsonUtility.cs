@@ -79,7 +79,15 @@ namespace UnityEngine
 				foreach (JsonElement el in e.EnumerateArray()) list.Add(Read(el, et, null));
 				return list;
 			}
-			object o = current ?? Activator.CreateInstance(t, true);
+			object o = current;
+			if (o == null)
+			{
+				// Unity's serializer makes objects without a constructor call and writes "" in unset strings.
+				o = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+					? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public))
+					if (f.FieldType == typeof(string) && f.GetValue(o) == null && !f.IsInitOnly) f.SetValue(o, string.Empty);
+			}
 			Fill(e, o);
 			return o;
 		}

@@ -36,7 +36,7 @@ public class StoryItem
 			}
 			else
 			{
-				icon = Entities.GetEntityPrefab(target).GetStateByName(name).getIcon();
+				icon = ((Entity)Entities.GetEntityPrefab(target)).GetStateByName(name).getIcon();
 			}
 		}
 		else if ((type == QuestType.GetItem) || (type == QuestType.SpendItem))

@@ -38,7 +38,7 @@ public class MainMC : Scaleform.Movie {
 
 	// Runs the start once the map, the windows and the save are all there.
 	public static void tryInit() {
-		if (started || theMovie == null || InterfaceMC.theMovie == null || Game.instance == null)
+		if (started || theMovie == null || InterfaceMC.theMovie == null || !Profile.ready)
 			return;
 		started = true;
 		GUID.initPartial(InterfaceMC.theMovie);

@@ -1,0 +1,45 @@
+// Stand-in for the Facebook SDK for Android (Prime31 Social plug-in): records what it was asked; not signed in unless a test sets an account.
+using System;
+using System.Collections.Generic;
+
+public static class FacebookAndroid
+{
+	// Set by a test's own call: the account that signs in ({"id":..,"name":..}) and the Graph answers for its friends and their scores.
+	public static string account;
+	public static string friends = "{\"data\":[]}";
+	public static string scores = "{\"data\":[]}";
+
+	public static List<string> calls = new List<string>();
+
+	public static void login(string[] permissions, Action<bool> done)
+	{
+		calls.Add("login " + string.Join(",", permissions));
+		done(account != null);
+	}
+
+	// done(error, result JSON); a GET of "me", "me/friends..." or "app/scores" answers the test's data.
+	public static void graphRequest(string path, string method, Dictionary<string, string> parameters, Action<string, string> done)
+	{
+		calls.Add(method + " " + path + Describe(parameters));
+		if (done == null) return;
+		if (account == null) { done("not signed in", null); return; }
+		if (method != "GET") done(null, "{}");
+		else if (path == "me") done(null, account);
+		else if (path.StartsWith("me/friends")) done(null, friends);
+		else if (path == "app/scores") done(null, scores);
+		else done("unknown path", null);
+	}
+
+	public static void showDialog(string dialog, Dictionary<string, string> parameters)
+	{
+		calls.Add("dialog " + dialog + Describe(parameters));
+	}
+
+	static string Describe(Dictionary<string, string> parameters)
+	{
+		string s = string.Empty;
+		if (parameters != null)
+			foreach (KeyValuePair<string, string> p in parameters) s += " " + p.Key + "=" + p.Value;
+		return s;
+	}
+}
