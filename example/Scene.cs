@@ -53,7 +53,7 @@ public static class Scene
 			{
 				case "ui": Answer(SFCamera.SFMgr.Deliver("InterfaceMC", w[1], args)); Engine.Frame(); break;
 				case "map": Answer(SFCamera.SFMgr.Deliver("MainMC", w[1], args)); Engine.Frame(); break;
-				case "wait": Engine.Run(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+				case "wait": Wait(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 				case "key": Input.PressKey(KeyCode.Escape); Engine.Frame(); break;
 				case "quit": Application.Quit(); Engine.Frame(); break;
 				default: Value.Journal.Add("unknown command: " + w[0]); break;
@@ -64,6 +64,18 @@ public static class Scene
 			Value.Journal.Add("error: " + e.Message);
 		}
 		return Told();
+	}
+
+	// Frames at Unity's pace: the game's timers read the wall clock.
+	static void Wait(float seconds)
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int n = 1; n * Engine.frameTime <= seconds && !Engine.hasQuit; n++)
+		{
+			Engine.Frame();
+			int ahead = (int)(n * Engine.frameTime * 1000 - clock.ElapsedMilliseconds);
+			if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+		}
 	}
 
 	static void Answer(object result)

@@ -259,7 +259,7 @@ public class MovementHandler
                     MovementHandler.movers[i].mover.Visuals.Invoke("moveTo", new object[] { (double)MovementHandler.movers[i].mover.pos.x, (double)MovementHandler.movers[i].mover.pos.y, 0 });
             }
 
-            if (MovementHandler.followID > 0 && MovementHandler.movers.Count > 0 && i < MovementHandler.movers.Count && MovementHandler.movers[i].mover.ID == MovementHandler.followID)
+            if (MovementHandler.followID > 0 && MovementHandler.movers.Count > 0 && i >= 0 && i < MovementHandler.movers.Count && MovementHandler.movers[i].mover.ID == MovementHandler.followID)
                     CameraMovie.quickCenter(MovementHandler.movers[i].mover.pos);
             
         }

@@ -14,7 +14,7 @@ namespace Scaleform
 		// Record per-frame position updates (moveTo, x, y) too.
 		public static bool RecordMoves = false;
 		// Footprint (length, width) of a placeholder clip, in map units; set it to the art's size in cells * Entities.cSize.
-		public static double Footprint = 2;
+		public static double Footprint = 160; // two cells of 80
 
 		// Every Value that was opened or closed: the windows that checkAllWindows/closeAllWindows look at.
 		static List<Value> windows = new List<Value>();

@@ -30,6 +30,14 @@ namespace UnityEngine
 		{
 			T c = new T();
 			c.gameObject = this;
+			// Unity's serializer leaves no serialized array, list or string null.
+			foreach (System.Reflection.FieldInfo f in typeof(T).GetFields())
+				if (!f.IsStatic && !f.IsInitOnly && f.GetValue(c) == null)
+				{
+					if (f.FieldType.IsArray) f.SetValue(c, System.Array.CreateInstance(f.FieldType.GetElementType(), 0));
+					else if (f.FieldType == typeof(string)) f.SetValue(c, string.Empty);
+					else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) f.SetValue(c, System.Activator.CreateInstance(f.FieldType));
+				}
 			components.Add(c);
 			Engine.Wake(c);
 			return c;

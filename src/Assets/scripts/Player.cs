@@ -130,7 +130,7 @@ public class Player: MonoBehaviour
 		{
 			savedTraning=(TranStates)(int)resObj.GetField("tutstep").n;
 		}
-		else if(savedTraning!=TranStates.HELLO_1)
+		else
 			savedTraning=TranStates.NONE;
 		
 		if(resObj.HasField("paid"))

@@ -33,6 +33,7 @@ public class MainMC : Scaleform.Movie {
 		PlayerEntities.cityRoot = theMovie.GetMember("city");
 		PlayerEntities.groundRoot = theMovie.GetMember("ground");
 		Landmark.grid = theMovie.GetMember("grid");
+		Fireworks.overlay = theMovie.GetMember("overlay");
 		tryInit();
 	}
 
