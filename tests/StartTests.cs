@@ -1,0 +1,57 @@
+using System.IO;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Xunit;
+
+// J1 start a new game and a saved one; J2 save and resume.
+public class StartTests
+{
+	[Fact]
+	public void NewGameStartsInTheTutorialWithTheStartingGoods()
+	{
+		string dir = Play.NewSaveDir();
+		string said = Play.Run(dir, "quit");
+		Assert.Contains("no save, new game", said);
+		Assert.Contains("MainMC.CreateEntity(\"House\", 0)", said);
+		Assert.Contains("MainMC.CreateEntity(\"tr_palm\"", said);
+		Assert.Contains("ready", said);
+		Assert.Equal(300, Play.Part(dir, "items").GetProperty("coin").GetInt32());
+		Assert.Equal(25, Play.Part(dir, "items").GetProperty("ruby").GetInt32());
+		Assert.Equal(1, Play.Part(dir, "player").GetProperty("tutstep").GetInt32());
+	}
+
+	[Fact]
+	public void QuitSavesAndTheNextStartRestoresTheGame()
+	{
+		string dir = Play.NewSaveDir();
+		Play.Run(dir, "ui StopTutor true", "wait 1", "quit");
+		string first = File.ReadAllText(Path.Combine(dir, "Resort.json"));
+		string said = Play.Run(dir, "quit");
+		Assert.Contains("Profile Resort loaded", said);
+		JsonElement before = JsonDocument.Parse(first).RootElement;
+		Assert.False(Play.Part(dir, "player").TryGetProperty("tutstep", out _));
+		foreach (string part in new[] { "items", "entities", "story" })
+			Assert.Equal(before.GetProperty(part).GetString(), Play.Save(dir).GetProperty(part).GetString());
+		Assert.Equal(3, Play.Part(dir, "story").GetArrayLength());
+	}
+
+	[Fact]
+	public void ATimerThatRanOutWhileClosedIsDoneOnTheNextStart()
+	{
+		string dir = Play.NewSaveDir();
+		Play.Run(dir, "quit");
+		JsonObject save = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "Resort.json"))).AsObject();
+		JsonArray ents = JsonNode.Parse((string)save["entities"]).AsArray();
+		foreach (JsonNode e in ents)
+			if ((string)e["asset"] == "pro_pech") e["timer"] = "100";
+		save["entities"] = ents.ToJsonString();
+		File.WriteAllText(Path.Combine(dir, "Resort.json"), save.ToJsonString());
+		Play.Run(dir, "wait 1", "quit");
+		foreach (JsonElement e in Play.Part(dir, "entities").EnumerateArray())
+			if (e.TryGetProperty("asset", out JsonElement a) && a.GetString() == "pro_pech")
+			{
+				Assert.Equal("idle", e.GetProperty("state").GetString());
+				Assert.Equal("bread", e.GetProperty("table")[0][0].GetProperty("name").GetString());
+			}
+	}
+}
