@@ -36,6 +36,7 @@ public static class Scene
 			if (data != null) JsonUtility.FromJsonOverwrite(data, c);
 			if (c is PlayerEntities) ((PlayerEntities)c).wilds = new TextAsset(Resource("wilds.txt"));
 		}
+		Player.linker = Environment.GetEnvironmentVariable("EDEN_LINK_URL") ?? Player.linker;	// the rating link server
 		Engine.Boot();
 		for (int i = 0; i < 400 && !MainMC.ready; i++) Engine.Frame();
 		Engine.Run(1.5f);
@@ -54,7 +55,9 @@ public static class Scene
 				case "ui": Answer(SFCamera.SFMgr.Deliver("InterfaceMC", w[1], args)); Engine.Frame(); break;
 				case "map": Answer(SFCamera.SFMgr.Deliver("MainMC", w[1], args)); Engine.Frame(); break;
 				case "wait": Wait(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
-				case "key": Input.PressKey(KeyCode.Escape); Engine.Frame(); break;
+				case "mouse": Input.SetMouse(w[1] == "down", new Vector2(float.Parse(w[2]), float.Parse(w[3]))); Engine.Frame(); break;
+				case "pinch": Pinch(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
+				case "key": Input.PressKey(KeyCode.Escape); Engine.Frame(); Engine.Frame(); break;
 				case "quit": Application.Quit(); Engine.Frame(); break;
 				default: Value.Journal.Add("unknown command: " + w[0]); break;
 			}
@@ -76,6 +79,17 @@ public static class Scene
 			int ahead = (int)(n * Engine.frameTime * 1000 - clock.ElapsedMilliseconds);
 			if (ahead > 0) System.Threading.Thread.Sleep(ahead);
 		}
+	}
+
+	// Two fingers 700 pixels apart moving apart (closer, if negative) by that many pixels in one frame, then lifted.
+	static void Pinch(float pixels)
+	{
+		Touch a = new Touch { position = new Vector2(290 - pixels / 2, 360), deltaPosition = new Vector2(-pixels / 2, 0), phase = TouchPhase.Moved };
+		Touch b = new Touch { position = new Vector2(990 + pixels / 2, 360), deltaPosition = new Vector2(pixels / 2, 0), phase = TouchPhase.Moved };
+		Input.SetTouches(a, b);
+		Engine.Frame();
+		Input.SetTouches();
+		Engine.Frame();
 	}
 
 	static void Answer(object result)
