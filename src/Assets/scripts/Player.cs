@@ -57,6 +57,7 @@ public class Player: MonoBehaviour
 		}		
 
 		instance.level++;
+		needResave=true;
 		
 		// RECEIVING BONUS ITEMS
 		for(int i=0; i<PlayerLevels.instance.levels[instance.level].Bonus.Length; i++)

@@ -390,6 +390,7 @@ public class InterfaceMC : Scaleform.Movie {
 		else
 			face_cl = CarPark.instance.delivery.maxCargo;
 		((TownShop)face).currentJob.moveGoods(itemName, -1, face_cl);
+		((TownShop)face).storeRecount();
 		GUID.toShopMenu((TownShop)face, null);
 	}
 

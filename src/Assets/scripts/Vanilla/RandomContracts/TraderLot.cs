@@ -93,6 +93,7 @@ public class TraderLot
             if (workRoll) data.AddField("time", timer.ToString());
             else data.AddField("time", (-timer).ToString());
         }
+        else if (timer == 0) data.AddField("time", "0"); // still being filled: not a gift to collect
 
         if (requiredItems.Count > 0)
         {   // Add items and the amount of them 

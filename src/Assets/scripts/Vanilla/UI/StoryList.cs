@@ -311,6 +311,12 @@ public class StoryList : MonoBehaviour
                 }
                 break;
         }
+        if (temp.request.Count == 0)
+        {   // Nothing of that kind to ask for (no shop yet): another kind, this one stays available
+            StoryQuest other = generate();
+            genTypes.Add(temp.madeBy);
+            return other;
+        }
         temp.timer = Clocks.time + 300L;
         temp.name = temp.madeBy.ToString();
         return temp;

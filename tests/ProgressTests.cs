@@ -1,0 +1,212 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Xunit;
+
+public class ProgressTests
+{
+	// A saved game past the tutorial.
+	static string Started()
+	{
+		string dir = Play.NewSaveDir();
+		Play.Run(dir, "ui StopTutor true", "wait 1", "quit");
+		return dir;
+	}
+
+	// Changes fields of one saved part ("player", "items") in the save the game wrote.
+	static void Edit(string dir, string part, params object[] fields)
+	{
+		string file = Path.Combine(dir, "Resort.json");
+		JsonObject save = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		JsonObject p = JsonNode.Parse((string)save[part]).AsObject();
+		for (int i = 0; i < fields.Length; i += 2) p[(string)fields[i]] = JsonValue.Create(fields[i + 1]);
+		save[part] = p.ToJsonString();
+		File.WriteAllText(file, save.ToJsonString());
+	}
+
+	static int Get(string dir, string part, string field)
+	{
+		JsonElement v;
+		return Play.Part(dir, part).TryGetProperty(field, out v) ? v.GetInt32() : 0;
+	}
+
+	static string Day(int ago)
+	{
+		return DateTime.Now.AddDays(-ago).ToString("yyyy-MM-dd");
+	}
+
+	// Play.Run with the stat server at url (online when it answers 2xx).
+	static string RunOnline(string dir, string url, params string[] lines)
+	{
+		ProcessStartInfo psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
+		psi.RedirectStandardInput = psi.RedirectStandardOutput = psi.RedirectStandardError = true;
+		psi.Environment["EDEN_SAVE_DIR"] = dir;
+		psi.Environment["EDEN_STAT_URL"] = url;
+		using (Process p = Process.Start(psi))
+		{
+			var err = p.StandardError.ReadToEndAsync();
+			foreach (string l in lines) p.StandardInput.WriteLine(l);
+			p.StandardInput.Close();
+			string output = p.StandardOutput.ReadToEnd();
+			p.WaitForExit(120000);
+			return output + err.Result;
+		}
+	}
+
+	// A stat server on this machine answering 200 to every request.
+	static HttpListener Serve(out string url)
+	{
+		for (int port = 18500; ; port++)
+		{
+			HttpListener l = new HttpListener();
+			l.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			try { l.Start(); }
+			catch (HttpListenerException) { continue; }
+			url = "http://127.0.0.1:" + port;
+			new Thread(() =>
+			{
+				try { while (true) { HttpListenerContext c = l.GetContext(); c.Response.StatusCode = 200; c.Response.Close(); } }
+				catch (Exception) { }
+			}) { IsBackground = true }.Start();
+			return l;
+		}
+	}
+
+	[Fact]
+	public void DailyBonusGivesTheDaysRewardAndAMissedDayStartsTheRowAgain()
+	{
+		string dir = Play.NewSaveDir();
+		string said = Play.Run(dir, "ui StopTutor true", "wait 1", "quit");
+		Assert.DoesNotContain("BonusInstance.open()", said);	// a new game counts as logged in today
+
+		Edit(dir, "player", "lastLog", Day(1));
+		said = Play.Run(dir, "ui BonusClose true", "ui BonusClose true", "ui DropReached -2 100 0", "quit");
+		Assert.Contains("BonusInstance.txtCoin.text = 100", said);	// day 2 of the row
+		Assert.Contains("BonusInstance.open()", said);
+		Assert.Contains("countMoney, -2, 100, 0)", said);	// the coins fly to the counter
+		Assert.Contains("countMoney.text = \"400\"", said);
+		Assert.Equal(400, Get(dir, "items", "coin"));	// once, though closed twice
+		Assert.Equal(1, Get(dir, "player", "dayNum"));
+		Assert.Equal(Day(0), Play.Part(dir, "player").GetProperty("lastLog").GetString());
+
+		Edit(dir, "player", "lastLog", Day(3));
+		said = Play.Run(dir, "ui BonusClose true", "quit");
+		Assert.Contains("BonusInstance.txtCoin.text = 50", said);	// day 1 again
+		Assert.Equal(450, Get(dir, "items", "coin"));
+		Assert.Equal(0, Get(dir, "player", "dayNum"));
+	}
+
+	[Fact]
+	public void TutorialAdvancesOnItsActionsIsResumedAndStopped()
+	{
+		string dir = Play.NewSaveDir();
+		string said = Play.Run(dir, "wait 20", "ui TutorEvent false", "wait 1", "ui TutorEvent false", "wait 1",
+			"map TapObject 27", "wait 1", "ui DragItem gb_ empty", "ui TutorEvent true", "map DropItem 27", "map DropItem 28",
+			"wait 1", "ui TutorEvent false", "wait 1", "quit");
+		Assert.Contains("шаг HELLO_2", said.Substring(0, said.IndexOf("> ui TutorEvent")));	// when the ship's host arrived
+		Assert.Contains("шаг HARVEST_1", said);
+		Assert.Contains("MainMC.GetArrow().point(MainMC.gb_empty#27", said);
+		Assert.Contains("шаг HARVEST_2", said);
+		int harvest3 = said.IndexOf("шаг HARVEST_3");
+		Assert.True(harvest3 > said.IndexOf("> map DropItem 28"));	// not on the TutorEvent during the harvest
+		Assert.Contains("шаг BUILDMOVE_1", said);
+		Assert.Equal(7, Get(dir, "player", "tutstep"));	// BUILDMOVE_1
+		Assert.Equal(10, Get(dir, "items", "wheat"));
+
+		said = Play.Run(dir, "ui StopTutor true", "wait 1", "quit");
+		string start = said.Substring(0, said.IndexOf("\nready"));
+		Assert.Contains("TutorialInstance.open()", start);
+		Assert.Contains("шаг BUILDMOVE_1", start);
+		Assert.Contains("TutorialInstance.close()", said);
+		Assert.False(Play.Part(dir, "player").TryGetProperty("tutstep", out _));
+		Assert.Equal(4 + 20, Get(dir, "player", "exp"));	// harvest plus the tutorial's end
+	}
+
+	[Fact]
+	public void LevelUpGivesBonusAndCoinsAndShowsWhatIsNew()
+	{
+		string dir = Started();
+		Edit(dir, "player", "exp", 48);
+		string said = Play.Run(dir, "map TapObject 27", "ui DragItem gb_ empty", "map DropItem 27", "wait 2",
+			"ui DropReached -3 2 0", "ui LevelUpClose true", "quit");
+		Assert.Contains("LevelUpInstance.open()", said);
+		Assert.Contains("LevelUpInstance.txtCoin.text = \"20\"", said);
+		Assert.Contains("LevelUpInstance.dataProvider1[0].imgIcon", said);	// new buildings
+		Assert.Contains("LevelUpInstance.dataProvider2[0].imgIcon", said);	// new crafts
+		Assert.Contains("ShopInstance.dataProvider[1].lock = false", said);	// the coop opens in the shop
+		Assert.DoesNotContain("StarsInstance.open()", said);	// offline, level 2: no rating asked
+		Assert.Equal(2, Get(dir, "player", "lvl"));
+		Assert.Equal(0, Get(dir, "player", "exp"));
+		Assert.Equal(320, Get(dir, "items", "coin"));
+		Assert.Equal(26, Get(dir, "items", "ruby"));
+	}
+
+	[Fact]
+	public void LevelFiveOnlineAsksForARating()
+	{
+		string url;
+		using (HttpListener server = Serve(out url))
+		{
+			string dir = Started();
+			Edit(dir, "player", "exp", 99, "lvl", 4);
+			string said = RunOnline(dir, url, "map TapObject 27", "ui DragItem gb_ empty", "map DropItem 27", "wait 2",
+				"ui DropReached -3 2 0", "ui LevelUpClose true", "quit");
+			Assert.Contains("LevelUpInstance.txtCoin.text = \"50\"", said);
+			Assert.Contains("StarsInstance.open()", said);
+			Assert.Equal(5, Get(dir, "player", "lvl"));
+			Assert.Equal(2, Get(dir, "items", "pick"));	// level 5 bonus
+			Assert.Equal(27, Get(dir, "items", "ruby"));
+		}
+	}
+
+	[Fact]
+	public void QuestProgressesIsBoostedCollectedAndReplaced()
+	{
+		string dir = Started();
+		string said = Play.Run(dir, "map TapObject 29", "ui DragItem gb_ wheat", "map DropItem 29",
+			"ui OpenQuest q_wheat", "ui CloseQuest true", "ui OpenQuest q_wheat", "ui BoostQuest 0", "ui CloseQuest true", "quit");
+		Assert.Contains("QuestInstance.dataProvider[0].txtCount = \"1/3\"", said);	// planting wheat counted
+		Assert.Contains("QuestInstance.dataProvider[0].txtCount = \"3/3\"", said);
+		Assert.StartsWith("> ui OpenQuest", said.Substring(said.IndexOf("> ui CloseQuest true\n") + 21));	// not done yet: nothing
+		Assert.Equal(25 - 2 + 1, Get(dir, "items", "ruby"));	// 2 for the boost, 1 reward
+		Assert.Equal(20 + 10, Get(dir, "player", "exp"));
+		JsonElement story = Play.Part(dir, "story");
+		Assert.Equal("q_wheat", story[0].GetString());
+		Assert.Equal(4, story.GetArrayLength());	// done one, and three active
+		Assert.Equal("q_beds", story[1].GetProperty("name").GetString());
+		Assert.Contains("txtTime = \"5:00\"", said);	// a generated quest with its timer came in
+	}
+
+	[Fact]
+	public void GeneratedQuestsAlwaysAskForSomething()
+	{
+		string dir = Started();
+		string file = Path.Combine(dir, "Resort.json");
+		JsonObject save = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		save["story"] = "[\"q_wheat\",\"q_beds\",\"q_bread\"]";	// level 1 story done: three generated quests at each start
+		File.WriteAllText(file, save.ToJsonString());
+		for (int run = 0; run < 2; run++)
+		{	// kinds with nothing to ask for yet (no shop) are not given
+			string said = Play.Run(dir, "quit");
+			Assert.DoesNotContain("ArgumentOutOfRangeException", said);
+			for (int i = 0; i < 3; i++)
+				Assert.Contains("QuestMenuInstance.dataProvider[" + i + "].imgIcon", said);
+			Assert.Equal(6, Play.Part(dir, "story").GetArrayLength());
+		}
+	}
+
+	[Fact]
+	public void QuestBoostNeedsRubies()
+	{
+		string dir = Started();
+		Edit(dir, "items", "ruby", 1);
+		string said = Play.Run(dir, "ui OpenQuest q_wheat", "ui BoostQuest 0", "ui CloseQuest true", "quit");
+		Assert.Contains("BankInstance.open()", said);
+		Assert.Equal(1, Get(dir, "items", "ruby"));
+		Assert.Equal("q_wheat", Play.Part(dir, "story")[0].GetProperty("name").GetString());
+	}
+}
