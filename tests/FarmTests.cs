@@ -77,7 +77,7 @@ public class FarmTests
 			pick + "ui Boost 34\n" + pick + "ui Boost 34\n" + pick +
 			"ui DragItem tr_ cut_saw\nmap DropItem 34\n" +
 			"ui DragItem tr_ cut_saw\nmap DropItem 38\nui NABuy true\n" +   // the saw is spent: bought for rubies
-			"ui DragItem tr_ cut_pick\nmap DropItem 39\nui DragItem tr_ cut_shovel\nmap DropItem 40\nwait 2"));
+			"ui DragItem tr_ cut_pick\nmap DropItem 39\nui DragItem tr_ cut_shovel\nmap DropItem 40\nwait 3"));
 		Assert.Contains("MainMC.tr_palm#38.className = \"tr_stump\"", said);
 		Assert.Contains("MainMC.DestroyEntity(MainMC.tr_apple#34)", said);
 		Assert.Equal(3, Count(dir, "apple"));

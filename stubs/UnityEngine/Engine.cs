@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
-		public const float frameTime = 0.05f;
+		public const float frameTime = 0.02f;	// Unity's fixed step: FixedUpdate runs 50 times a second
 
 		static List<GameObject> objects = new List<GameObject>();
 		static List<Coroutine> coroutines = new List<Coroutine>();
