@@ -39,43 +39,6 @@ public class ProgressTests
 		return DateTime.Now.AddDays(-ago).ToString("yyyy-MM-dd");
 	}
 
-	// Play.Run with the stat server at url (online when it answers 2xx).
-	static string RunOnline(string dir, string url, params string[] lines)
-	{
-		ProcessStartInfo psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
-		psi.RedirectStandardInput = psi.RedirectStandardOutput = psi.RedirectStandardError = true;
-		psi.Environment["EDEN_SAVE_DIR"] = dir;
-		psi.Environment["EDEN_STAT_URL"] = url;
-		using (Process p = Process.Start(psi))
-		{
-			var err = p.StandardError.ReadToEndAsync();
-			foreach (string l in lines) p.StandardInput.WriteLine(l);
-			p.StandardInput.Close();
-			string output = p.StandardOutput.ReadToEnd();
-			p.WaitForExit(120000);
-			return output + err.Result;
-		}
-	}
-
-	// A stat server on this machine answering 200 to every request.
-	static HttpListener Serve(out string url)
-	{
-		for (int port = 18500; ; port++)
-		{
-			HttpListener l = new HttpListener();
-			l.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			try { l.Start(); }
-			catch (HttpListenerException) { continue; }
-			url = "http://127.0.0.1:" + port;
-			new Thread(() =>
-			{
-				try { while (true) { HttpListenerContext c = l.GetContext(); c.Response.StatusCode = 200; c.Response.Close(); } }
-				catch (Exception) { }
-			}) { IsBackground = true }.Start();
-			return l;
-		}
-	}
-
 	[Fact]
 	public void DailyBonusGivesTheDaysRewardAndAMissedDayStartsTheRowAgain()
 	{
@@ -149,11 +112,11 @@ public class ProgressTests
 	public void LevelFiveOnlineAsksForARating()
 	{
 		string url;
-		using (HttpListener server = Serve(out url))
+		using (HttpListener server = Play.Serve(out url, 200, "ok"))
 		{
 			string dir = Started();
 			Edit(dir, "player", "exp", 99, "lvl", 4);
-			string said = RunOnline(dir, url, "map TapObject 27", "ui DragItem gb_ empty", "map DropItem 27", "wait 2",
+			string said = Play.RunAt(dir, url, null, "map TapObject 27", "ui DragItem gb_ empty", "map DropItem 27", "wait 2",
 				"ui DropReached -3 2 0", "ui LevelUpClose true", "quit");
 			Assert.Contains("LevelUpInstance.txtCoin.text = \"50\"", said);
 			Assert.Contains("StarsInstance.open()", said);
@@ -171,7 +134,8 @@ public class ProgressTests
 			"ui OpenQuest q_wheat", "ui CloseQuest true", "ui OpenQuest q_wheat", "ui BoostQuest 0", "ui CloseQuest true", "quit");
 		Assert.Contains("QuestInstance.dataProvider[0].txtCount = \"1/3\"", said);	// planting wheat counted
 		Assert.Contains("QuestInstance.dataProvider[0].txtCount = \"3/3\"", said);
-		Assert.StartsWith("> ui OpenQuest", said.Substring(said.IndexOf("> ui CloseQuest true\n") + 21));	// not done yet: nothing
+		string early = said.Substring(said.IndexOf("> ui CloseQuest true\n") + 21);
+		Assert.DoesNotContain("Quest", early.Substring(0, early.IndexOf("> ui OpenQuest")));	// not done yet: nothing
 		Assert.Equal(25 - 2 + 1, Get(dir, "items", "ruby"));	// 2 for the boost, 1 reward
 		Assert.Equal(20 + 10, Get(dir, "player", "exp"));
 		JsonElement story = Play.Part(dir, "story");

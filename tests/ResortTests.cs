@@ -39,12 +39,8 @@ public class ResortTests
 	// Like Play.Run, but a line "tap REGEX" waits for REGEX in what the game prints and taps the id it captured.
 	static string Drive(string dir, params string[] lines)
 	{
-		ProcessStartInfo psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
-		psi.RedirectStandardInput = psi.RedirectStandardOutput = psi.RedirectStandardError = true;
-		psi.Environment["EDEN_SAVE_DIR"] = dir;
-		psi.Environment["EDEN_STAT_URL"] = "http://127.0.0.1:9";
 		StringBuilder output = new StringBuilder();
-		using (Process p = Process.Start(psi))
+		using (Process p = Play.Start(dir))
 		{
 			var err = p.StandardError.ReadToEndAsync();
 			foreach (string l in lines)

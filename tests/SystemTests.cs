@@ -66,54 +66,6 @@ class InProc : AssemblyLoadContext
 
 public class SystemTests
 {
-	// A local server on this machine answering every GET with the status and text.
-	static HttpListener Serve(out string url, int status, string text)
-	{
-		for (int port = 18300; ; port++)
-		{
-			HttpListener l = new HttpListener();
-			l.Prefixes.Add("http://127.0.0.1:" + port + "/");
-			try { l.Start(); }
-			catch (HttpListenerException) { continue; }
-			url = "http://127.0.0.1:" + port;
-			new Thread(() =>
-			{
-				try
-				{
-					while (true)
-					{
-						HttpListenerContext c = l.GetContext();
-						byte[] b = System.Text.Encoding.UTF8.GetBytes(text);
-						c.Response.StatusCode = status;
-						c.Response.OutputStream.Write(b, 0, b.Length);
-						c.Response.Close();
-					}
-				}
-				catch (Exception) { }
-			}) { IsBackground = true }.Start();
-			return l;
-		}
-	}
-
-	// Play.Run with the rating link server set.
-	static string RunLinked(string link, params string[] lines)
-	{
-		ProcessStartInfo psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
-		psi.RedirectStandardInput = psi.RedirectStandardOutput = psi.RedirectStandardError = true;
-		psi.Environment["EDEN_SAVE_DIR"] = Play.NewSaveDir();
-		psi.Environment["EDEN_STAT_URL"] = "http://127.0.0.1:9";
-		psi.Environment["EDEN_LINK_URL"] = link;
-		using (Process p = Process.Start(psi))
-		{
-			var err = p.StandardError.ReadToEndAsync();
-			foreach (string l in lines) p.StandardInput.WriteLine(l);
-			p.StandardInput.Close();
-			string output = p.StandardOutput.ReadToEnd();
-			p.WaitForExit(120000);
-			return output + err.Result;
-		}
-	}
-
 	static int Count(string dir, string item)
 	{
 		JsonElement v;
@@ -173,7 +125,7 @@ public class SystemTests
 	public void FacebookSignsInFillsFriendsAndInvitesOnlyNewOnes()
 	{
 		string url, dir = Play.NewSaveDir();
-		using (HttpListener stat = Serve(out url, 200, "ok"))
+		using (HttpListener stat = Play.Serve(out url, 200, "ok"))
 		{
 			InProc g = new InProc(dir, url);
 			g["FacebookAndroid", "account"] = "{\"id\":\"100\",\"name\":\"Me\"}";
@@ -208,7 +160,7 @@ public class SystemTests
 	public void OffersWallOpensWhenOnline()
 	{
 		string url;
-		using (HttpListener stat = Serve(out url, 200, "ok"))
+		using (HttpListener stat = Play.Serve(out url, 200, "ok"))
 		{
 			InProc g = new InProc(Play.NewSaveDir(), url);
 			string said = g.Do("ui TapTapJoy true", "ui StopTutor true", "wait 1", "ui TapTapJoy true");
@@ -221,14 +173,14 @@ public class SystemTests
 	public void RateOpensTheAddressTheLinkServerAnswers()
 	{
 		string url;
-		using (HttpListener link = Serve(out url, 200, "market://details?id=com.edendays"))
+		using (HttpListener link = Play.Serve(out url, 200, "market://details?id=com.edendays"))
 		{
-			string said = RunLinked(url, "ui GoGoogle false", "ui GoGoogle true", "wait 0.5", "quit");
+			string said = Play.RunAt(Play.NewSaveDir(), Play.Offline, url, "ui GoGoogle false", "ui GoGoogle true", "wait 0.5", "quit");
 			Assert.Equal(1, said.Split("OpenURL market://details?id=com.edendays").Length - 1);
 		}
-		using (HttpListener link = Serve(out url, 404, "no"))
+		using (HttpListener link = Play.Serve(out url, 404, "no"))
 		{
-			string said = RunLinked(url, "ui GoGoogle true", "wait 0.5", "quit");
+			string said = Play.RunAt(Play.NewSaveDir(), Play.Offline, url, "ui GoGoogle true", "wait 0.5", "quit");
 			Assert.Contains("Error:  - 404", said);
 			Assert.DoesNotContain("OpenURL", said);
 		}

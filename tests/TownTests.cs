@@ -17,11 +17,7 @@ public class TownTests
 
 		public Game(string dir)
 		{
-			ProcessStartInfo psi = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
-			psi.RedirectStandardInput = psi.RedirectStandardOutput = psi.RedirectStandardError = true;
-			psi.Environment["EDEN_SAVE_DIR"] = dir;
-			psi.Environment["EDEN_STAT_URL"] = "http://127.0.0.1:9";
-			p = Process.Start(psi);
+			p = Play.Start(dir);
 			p.ErrorDataReceived += (s, e) => { };
 			p.BeginErrorReadLine();
 			Said = Until("ready");
