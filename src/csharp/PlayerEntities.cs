@@ -222,6 +222,7 @@ public class PlayerEntities : MonoBehaviour
 
     public static void killThemAll()
     {
+        needResave = true; // a save made since plantKill still holds them
         for (int i = 0; i < instance.plantEntities.Count; i ++)
         {
             if (killIDs.Contains (instance.plantEntities[i].ID))
