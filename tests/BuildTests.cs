@@ -48,12 +48,6 @@ public class BuildTests
 		return Play.Part(dir, "entities").EnumerateArray().Count(e => e.TryGetProperty("asset", out var a) && a.GetString() == "gb_empty");
 	}
 
-	static int Count(string dir, string item)
-	{
-		JsonElement v;
-		return Play.Part(dir, "items").TryGetProperty(item, out v) ? v.GetInt32() : 0;
-	}
-
 	[Fact]
 	public void BuildBedFromShop()
 	{
@@ -61,7 +55,7 @@ public class BuildTests
 		string said = Play.Run(dir, "ui StopTutor true", "wait 1", "ui ShopDrag gb_empty", "map DragMove 480 80", "map DropBuilding 480 80", "quit");
 		Assert.Contains("ShopInstance.close()", After(said, "ui ShopDrag gb_empty"));
 		// the 4th bed: 10 coins, half dearer for each of the 3 standing
-		Assert.Equal(275, Count(dir, "coin"));
+		Assert.Equal(275, Play.Count(dir, "coin"));
 		Assert.Equal("empty", Bed(dir, 6, 1).GetProperty("state").GetString());
 	}
 
@@ -82,8 +76,8 @@ public class BuildTests
 		string na = After(said, "map DropBuilding 480 80");
 		Assert.Contains("RebuyInstance.txtButton.text = \"3\"", na); // (25 - 5) / 8 rubies
 		Assert.Contains("RebuyInstance.open()", na);
-		Assert.Equal(22, Count(dir, "ruby"));
-		Assert.Equal(0, Count(dir, "coin"));
+		Assert.Equal(22, Play.Count(dir, "ruby"));
+		Assert.Equal(0, Play.Count(dir, "coin"));
 		Assert.Equal(4, Beds(dir));
 		Bed(dir, 6, 1);
 	}
@@ -108,7 +102,7 @@ public class BuildTests
 		Assert.Contains("gb_empty#29.className = \"gb_wheat\"", After(said, "map DropItem 29"));
 		Assert.Contains("gb_empty#29.playAnim(\"ready\"", After(said, "wait 62"));
 		Assert.Contains("ExpBarInstance.imgStar, -3, 2", After(said, "wait 3")); // 1 exp per wheat
-		Assert.Equal(7, Count(dir, "wheat")); // 6 - 1 + 2
+		Assert.Equal(7, Play.Count(dir, "wheat")); // 6 - 1 + 2
 		Assert.Equal("empty", Bed(dir, 12, -2).GetProperty("state").GetString());
 	}
 
@@ -121,7 +115,7 @@ public class BuildTests
 		Assert.Contains("RepairInstance.open()", After(said, "map DropItem 27"));
 		Assert.Equal("empty", Bed(dir, 12, -2).GetProperty("state").GetString());
 		Assert.Equal("wheat", Bed(dir, 8, -2).GetProperty("state").GetString());
-		Assert.Equal(75, Count(dir, "egg"));
+		Assert.Equal(75, Play.Count(dir, "egg"));
 	}
 
 	[Fact]
@@ -139,6 +133,6 @@ public class BuildTests
 		Assert.Equal("wheat", Bed(dir, 12, -2).GetProperty("state").GetString());
 		Assert.Equal("-1", Bed(dir, 8, -2).GetProperty("timer").GetString());
 		Assert.NotEqual("-1", Bed(dir, 10, -2).GetProperty("timer").GetString()); // still growing
-		Assert.Equal(0, Count(dir, "ruby"));
+		Assert.Equal(0, Play.Count(dir, "ruby"));
 	}
 }

@@ -14,12 +14,6 @@ public class FarmTests
 		return ("ui StopTutor true\nwait 1\n" + script + "\nquit").Split('\n');
 	}
 
-	static int Count(string dir, string item)
-	{
-		JsonElement v;
-		return Play.Part(dir, "items").TryGetProperty(item, out v) ? v.GetInt32() : 0;
-	}
-
 	static JsonElement Entity(string dir, string asset)
 	{
 		foreach (JsonElement e in Play.Part(dir, "entities").EnumerateArray())
@@ -40,9 +34,9 @@ public class FarmTests
 			"ui BuyLastSeed true\nmap TapObject 30"));
 		Assert.Contains("InterfaceMC.LastSeedInstance.open()", said);
 		Assert.Contains("InterfaceMC.TaskMenuInstance.numSlots = 3", said);
-		Assert.Equal(0, Count(dir, "wheat"));
-		Assert.Equal(15, Count(dir, "ruby"));
-		Assert.Equal(2, Count(dir, "bread"));   // one of the two finished moved from the table
+		Assert.Equal(0, Play.Count(dir, "wheat"));
+		Assert.Equal(15, Play.Count(dir, "ruby"));
+		Assert.Equal(2, Play.Count(dir, "bread"));   // one of the two finished moved from the table
 		JsonElement fac = Entity(dir, "pro_pech");
 		Assert.Equal("3", fac.GetProperty("slot").GetString());
 		Assert.Equal("bread;bread;bread", fac.GetProperty("jobs").GetString());
@@ -60,9 +54,9 @@ public class FarmTests
 			"ui DragItem an_chicken fed\nmap DropItem 32\nui NABuy true\n" +              // no food: bought for 1 ruby
 			"ui ShopDrag an_chicken\nmap DropBuilding 1500 -200\nui NABuy true"));     // nest full: slot for 5 rubies
 		Assert.Contains("InterfaceMC.RebuyInstance.dataProvider[0].txtCount = \"Up to 3 (max 4)\"", said);
-		Assert.Equal(4, Count(dir, "egg"));
-		Assert.Equal(0, Count(dir, "chicken_food"));
-		Assert.Equal(19, Count(dir, "ruby"));
+		Assert.Equal(4, Play.Count(dir, "egg"));
+		Assert.Equal(0, Play.Count(dir, "chicken_food"));
+		Assert.Equal(19, Play.Count(dir, "ruby"));
 		JsonElement nest = Entity(dir, "nst_coop");
 		Assert.Equal("3", nest.GetProperty("slot").GetString());
 		Assert.Equal(3, nest.GetProperty("pets").GetArrayLength());
@@ -80,11 +74,11 @@ public class FarmTests
 			"ui DragItem tr_ cut_pick\nmap DropItem 39\nui DragItem tr_ cut_shovel\nmap DropItem 40\nwait 3"));
 		Assert.Contains("MainMC.tr_palm#38.className = \"tr_stump\"", said);
 		Assert.Contains("MainMC.DestroyEntity(MainMC.tr_apple#34)", said);
-		Assert.Equal(3, Count(dir, "apple"));
-		Assert.Equal(6, Count(dir, "plank"));
-		Assert.True(Count(dir, "rock") >= 4);
-		Assert.Equal(0, Count(dir, "saw") + Count(dir, "pick") + Count(dir, "shovel"));
-		Assert.Equal(20, Count(dir, "ruby"));
+		Assert.Equal(3, Play.Count(dir, "apple"));
+		Assert.Equal(6, Play.Count(dir, "plank"));
+		Assert.True(Play.Count(dir, "rock") >= 4);
+		Assert.Equal(0, Play.Count(dir, "saw") + Play.Count(dir, "pick") + Play.Count(dir, "shovel"));
+		Assert.Equal(20, Play.Count(dir, "ruby"));
 		Assert.Equal(JsonValueKind.Undefined, Entity(dir, "tr_apple").ValueKind);
 	}
 
@@ -101,8 +95,8 @@ public class FarmTests
 		Assert.Contains("InterfaceMC.RebuyInstance.txtButton.text = \"35\"", said);
 		Assert.Contains("InterfaceMC.BankInstance.open()", said);
 		Assert.Equal("1", Play.Part(dir, "entities")[Play.Part(dir, "entities").GetArrayLength() - 1].GetProperty("store").GetString());
-		Assert.Equal(25, Count(dir, "ruby"));
-		Assert.Equal(1, Count(dir, "plank"));
+		Assert.Equal(25, Play.Count(dir, "ruby"));
+		Assert.Equal(1, Play.Count(dir, "plank"));
 	}
 
 	[Fact]
@@ -124,8 +118,8 @@ public class FarmTests
 			"ui itemBoost 6", "ui TryRepair true", "ui NABuy true", "quit");               // nail 5, plank + rock 30
 		Assert.Contains("/125\"", said);   // grade 2: 75 + 2 * 25
 		Assert.Equal("bread;bread", Entity(dir, "pro_pech").GetProperty("jobs").GetString());
-		Assert.Equal(2, Count(dir, "apple"));
-		Assert.Equal(23, Count(dir, "ruby"));
-		Assert.Equal(0, Count(dir, "plank") + Count(dir, "rock") + Count(dir, "nail"));
+		Assert.Equal(2, Play.Count(dir, "apple"));
+		Assert.Equal(23, Play.Count(dir, "ruby"));
+		Assert.Equal(0, Play.Count(dir, "plank") + Play.Count(dir, "rock") + Play.Count(dir, "nail"));
 	}
 }

@@ -82,6 +82,13 @@ public static class Play
 		return JsonDocument.Parse(File.ReadAllText(Path.Combine(saveDir, "Resort.json"))).RootElement;
 	}
 
+	// How many of an item the saved storage holds.
+	public static int Count(string saveDir, string item)
+	{
+		JsonElement v;
+		return Part(saveDir, "items").TryGetProperty(item, out v) ? v.GetInt32() : 0;
+	}
+
 	public static JsonElement Part(string saveDir, string part)
 	{
 		return JsonDocument.Parse(Save(saveDir).GetProperty(part).GetString()).RootElement;

@@ -70,12 +70,6 @@ public class ResortTests
 		}
 	}
 
-	static int Count(string dir, string item)
-	{
-		JsonElement v;
-		return Play.Part(dir, "items").TryGetProperty(item, out v) ? v.GetInt32() : 0;
-	}
-
 	static JsonElement Land(string dir)
 	{
 		foreach (JsonElement e in Play.Part(dir, "entities").EnumerateArray())
@@ -91,14 +85,14 @@ public class ResortTests
 			player["ship"] = (DateTime.Now.Ticks / 10000000 - 10).ToString();
 			land["hotel"] = "1";
 		});
-		int coins = Count(dir, "coin"), exp = Play.Part(dir, "player").GetProperty("exp").GetInt32();
+		int coins = Play.Count(dir, "coin"), exp = Play.Part(dir, "player").GetProperty("exp").GetInt32();
 		string s = Play.Run(dir, "map TapObject -4", "map TapObject -4", "wait 4", "map TapObject -4", "quit");
 		Assert.Contains("MainMC.Port#-4.bubble(-1, 1)", s);            // sent
 		Assert.Contains("To be continued", s);                          // tapped again on its way: nothing
 		Assert.Contains("MainMC.Ship#-5.playAnim(\"p_stay\", false)", s); // docked, tourists walk off
 		Assert.Matches("PortInstance.txtComment.text = \"1:[45]\\d\"", s); // countdown to its leaving
 		Assert.Contains("InterfaceMC.PortInstance.open()", s);
-		Assert.Equal(coins + 3 * 10, Count(dir, "coin"));             // 3 walkers
+		Assert.Equal(coins + 3 * 10, Play.Count(dir, "coin"));             // 3 walkers
 		Assert.Equal(exp + 3, Play.Part(dir, "player").GetProperty("exp").GetInt32());
 		Assert.True(long.Parse(Play.Part(dir, "player").GetProperty("ship").GetString()) > DateTime.Now.Ticks / 10000000 + 100);
 	}
@@ -109,13 +103,13 @@ public class ResortTests
 		string dir = Saved(out _, (player, items, land) => {
 			player["ship"] = (DateTime.Now.Ticks / 10000000 + 2).ToString();
 		});
-		int coins = Count(dir, "coin");
+		int coins = Play.Count(dir, "coin");
 		string s = Play.Run(dir, "wait 60", "map TapObject -4", "quit");
 		Assert.Matches("MainMC.DestroyEntity\\(MainMC.mob_\\w+#-5\\)", s);   // boarded
 		Assert.Contains("MainMC.Ship#-5.playAnim(\"p_move\", true)", s);
 		int away = s.IndexOf("MainMC.Port#-4.bubble(3, 1)");               // gone: the port offers the next ship
 		Assert.True(away > 0 && s.IndexOf("MainMC.Port#-4.bubble(-1, 1)", away) > away);
-		Assert.Equal(coins, Count(dir, "coin"));
+		Assert.Equal(coins, Play.Count(dir, "coin"));
 	}
 
 	[Fact]
@@ -136,15 +130,15 @@ public class ResortTests
 		Assert.Contains("HotelInstance.txtCoin.text = \"10\"", s);
 		Assert.Contains("HotelInstance.txtText.text = \"Улучшение с уровня 5\"", s);
 		Assert.Equal("1", Land(dir).GetProperty("hotel").GetString());   // the last TryRepair (level 5 needed) did nothing
-		Assert.Equal(2, Count(dir, "plank"));
-		Assert.Equal(0, Count(dir, "nail"));
+		Assert.Equal(2, Play.Count(dir, "plank"));
+		Assert.Equal(0, Play.Count(dir, "nail"));
 	}
 
 	[Fact]
 	public void DecorStandsAsASignOnItsSlotUntilBuiltAndAddsATourist()
 	{
 		string dir = Saved(out _, (player, items, land) => { player["lvl"] = 3; player["exp"] = 0; });
-		int coins = Count(dir, "coin");
+		int coins = Play.Count(dir, "coin");
 		string s = Drive(dir, "ui ShopDrag dec_flowerbed", "map DropBuilding 2000 2000", // off its slot: back to the shop
 			"ui ShopDrag dec_flowerbed", "map DropBuilding 440 840",                     // zero block's decor slot
 			"tap dec_flowerbed#-50.objectID = (\\d+)", "ui TryRepair true",
@@ -154,9 +148,9 @@ public class ResortTests
 		Assert.Contains("RepairInstance.txtText.text = \"Построить украшение\"", s);
 		Assert.Contains("MainMC.dec_flowerbed#-50.className = \"dec_flowerbed\"", s);
 		Assert.Contains("ExpBarInstance.txtMagic.text = \"4\"", s);   // 3 walkers + 1
-		Assert.Equal(coins - 20, Count(dir, "coin"));
-		Assert.Equal(3, Count(dir, "plank"));
-		Assert.Equal(2, Count(dir, "rock"));
+		Assert.Equal(coins - 20, Play.Count(dir, "coin"));
+		Assert.Equal(3, Play.Count(dir, "plank"));
+		Assert.Equal(2, Play.Count(dir, "rock"));
 		bool found = false;
 		foreach (JsonElement e in Play.Part(dir, "entities").EnumerateArray())
 			if (e.TryGetProperty("asset", out JsonElement a) && a.GetString() == "dec_flowerbed")
@@ -184,6 +178,6 @@ public class ResortTests
 		Assert.Contains("InterfaceMC.BankInstance.open()", s);
 		Assert.Equal("1", Land(dir).GetProperty("farm").GetString());
 		Assert.False(Land(dir).TryGetProperty("town", out _));
-		Assert.Equal(100, Count(dir, "coin"));
+		Assert.Equal(100, Play.Count(dir, "coin"));
 	}
 }

@@ -66,12 +66,6 @@ class InProc : AssemblyLoadContext
 
 public class SystemTests
 {
-	static int Count(string dir, string item)
-	{
-		JsonElement v;
-		return Play.Part(dir, "items").TryGetProperty(item, out v) ? v.GetInt32() : 0;
-	}
-
 	[Fact]
 	public void BankShowsPacksAndTheUnpaidStoreCreditsNothing()
 	{
@@ -82,8 +76,8 @@ public class SystemTests
 		Assert.Contains("BankInstance.Tab = false", said);
 		Assert.Contains("BankInstance.BankObject1.txtTag = \"ruby7500\"", said);
 		Assert.Contains("Purchase failed", said);
-		Assert.Equal(300, Count(dir, "coin"));
-		Assert.Equal(25, Count(dir, "ruby"));
+		Assert.Equal(300, Play.Count(dir, "coin"));
+		Assert.Equal(25, Play.Count(dir, "ruby"));
 		Assert.Equal(0, Play.Save(dir).GetProperty("orders").GetArrayLength());
 	}
 
@@ -98,9 +92,9 @@ public class SystemTests
 		object order = g.New("GooglePurchase", "orderId", "GPA.stand-in.1", "productId", "coin1750");
 		((Delegate)g.Field("GoogleIABManager", "purchaseSucceededEvent")).DynamicInvoke(order);
 		g.Do("quit");
-		Assert.Equal(300 + 1750, Count(dir, "coin"));
-		Assert.Equal(3 + 2, Count(dir, "rock"));
-		Assert.Equal(1 + 2, Count(dir, "rake"));
+		Assert.Equal(300 + 1750, Play.Count(dir, "coin"));
+		Assert.Equal(3 + 2, Play.Count(dir, "rock"));
+		Assert.Equal(1 + 2, Play.Count(dir, "rake"));
 		Assert.Equal("GPA.stand-in.1", Play.Save(dir).GetProperty("orders")[0].GetString());
 		Assert.Contains("consume coin1750", string.Join("\n", (List<string>)g["GoogleIAB", "calls"]));
 	}

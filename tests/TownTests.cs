@@ -102,12 +102,6 @@ public class TownTests
 		return dir;
 	}
 
-	static int Count(string dir, string item)
-	{
-		JsonElement v;
-		return Play.Part(dir, "items").TryGetProperty(item, out v) ? v.GetInt32() : 0;
-	}
-
 	static int Assets(string dir, string asset)
 	{
 		int n = 0;
@@ -152,10 +146,10 @@ public class TownTests
 			Assert.Contains("bubble(1, 1)", g.Do("ui Boost " + a));
 			Assert.Contains("countMoney, -2, 13, 0)", g.Do("map TapObject " + a));
 		}
-		Assert.Equal(2000 - 150 - 200 + 13, Count(dir, "coin"));
-		Assert.Equal(25 - 15 - 3, Count(dir, "ruby"));
-		Assert.Equal(3, Count(dir, "apple"));
-		Assert.Equal(4, Count(dir, "egg"));
+		Assert.Equal(2000 - 150 - 200 + 13, Play.Count(dir, "coin"));
+		Assert.Equal(25 - 15 - 3, Play.Count(dir, "ruby"));
+		Assert.Equal(3, Play.Count(dir, "apple"));
+		Assert.Equal(4, Play.Count(dir, "egg"));
 		Assert.Contains("\"worker\":\"James\"", Saved(dir, "sh_playground"));
 		Assert.Contains("\"worker\":\"James\"", Saved(dir, "sh_bakery"));
 	}
@@ -178,8 +172,8 @@ public class TownTests
 		}
 		using (Game g = new Game(dir))	// the order not yet traded comes back as it was, nothing to collect
 			Assert.Contains("txtCar.text = \"5/5\"", g.Do("map TapObject " + Id(g.Said, @"CreateEntity\(""sh_playground"", (\d+)\)")));
-		Assert.Equal(2000 - 150, Count(dir, "coin"));
-		Assert.Equal(5, Count(dir, "egg"));
+		Assert.Equal(2000 - 150, Play.Count(dir, "coin"));
+		Assert.Equal(5, Play.Count(dir, "egg"));
 	}
 
 	[Fact]
@@ -199,11 +193,11 @@ public class TownTests
 			Assert.NotNull(g.WaitFor(@"car_fruit0#\d+\.bubble\((1), 1\)", 60));	// back, waits to be collected
 			Assert.Contains("countMoney, -2, 4, 0)", g.Do("map TapObject " + fruit));
 		}
-		Assert.Equal(3, Count(dir, "plank"));
-		Assert.Equal(1, Count(dir, "nail"));
-		Assert.Equal(4, Count(dir, "apple"));
-		Assert.Equal(2004, Count(dir, "coin"));
-		Assert.Equal(24, Count(dir, "ruby"));
+		Assert.Equal(3, Play.Count(dir, "plank"));
+		Assert.Equal(1, Play.Count(dir, "nail"));
+		Assert.Equal(4, Play.Count(dir, "apple"));
+		Assert.Equal(2004, Play.Count(dir, "coin"));
+		Assert.Equal(24, Play.Count(dir, "ruby"));
 		Assert.Contains("\"fru\":{\"lev\":\"1\"}", Play.Part(dir, "entities").ToString());
 	}
 
@@ -220,9 +214,9 @@ public class TownTests
 			Assert.Contains("#" + mob + ".bubble(1, 1)", said);	// thanks, and leaves
 			Assert.Contains("#" + mob + ".playAnim(\"moveLeft\", true)", said);
 		}
-		Assert.Equal(2003, Count(dir, "coin"));
-		Assert.Equal(2, Count(dir, "coconut"));
-		Assert.Equal(5, Count(dir, "apple"));
+		Assert.Equal(2003, Play.Count(dir, "coin"));
+		Assert.Equal(2, Play.Count(dir, "coconut"));
+		Assert.Equal(5, Play.Count(dir, "apple"));
 	}
 
 	[Fact]
@@ -237,12 +231,12 @@ public class TownTests
 			g.Do("ui TrashFocus true", "wait 1");
 			Assert.NotEqual(before, g.Do("map GetViewPortOffset"));
 			g.Do("map TapObject " + trash, "ui DragItem tr_ cut_saw", "map DropItem " + trash);	// wrong tool
-			Assert.Equal(1, Count(dir, "saw"));
+			Assert.Equal(1, Play.Count(dir, "saw"));
 			string said = g.Do("ui DragItem tr_ cut_rake", "map DropItem " + trash, "wait 3");
 			Assert.Contains("DestroyEntity(MainMC.tr_trash#" + trash + ")", said);
 			Assert.Contains("txtMagic.text = \"3\"", said);
 		}
-		Assert.Equal(0, Count(dir, "rake"));
+		Assert.Equal(0, Play.Count(dir, "rake"));
 		Assert.Equal(0, Assets(dir, "tr_trash"));
 	}
 
