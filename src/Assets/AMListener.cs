@@ -1,12 +1,9 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 // Google Play billing: buys a bank pack and credits it once for each order the store reports paid.
 public class AMListener : MonoBehaviour
 {
 	public static AMListener instance;
-
-	HashSet<string> credited = new HashSet<string>();
 
 	void Awake()
 	{
@@ -28,7 +25,7 @@ public class AMListener : MonoBehaviour
 
 	void purchaseSucceeded(GooglePurchase order)
 	{
-		if (order.purchaseState != GooglePurchaseState.Purchased || !credited.Add(order.orderId))
+		if (order.purchaseState != GooglePurchaseState.Purchased || Profile.hasOrder(order.orderId))
 			return;
 		PlayerItems.purchase(order.productId, order.orderId);
 		GoogleIAB.consumeProduct(order.productId);

@@ -1,12 +1,9 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 // Amazon billing: buys a bank pack and credits it once for each receipt the store sends.
 public class AmazonIAPEventListener : MonoBehaviour
 {
 	public static AmazonIAPEventListener instance;
-
-	HashSet<string> credited = new HashSet<string>();
 
 	void Awake()
 	{
@@ -28,7 +25,7 @@ public class AmazonIAPEventListener : MonoBehaviour
 
 	void purchaseSuccessful(AmazonReceipt receipt)
 	{
-		if (!credited.Add(receipt.token))
+		if (Profile.hasOrder(receipt.token))
 			return;
 		PlayerItems.purchase(receipt.sku, receipt.token);
 	}

@@ -63,6 +63,12 @@ public class Profile : MonoBehaviour
 			orders.Add(orderID);
 	}
 
+	// Was this bank order credited already (in this run or one before)?
+	public static bool hasOrder(string orderID)
+	{
+		return orders.Contains(orderID);
+	}
+
 	// Writes the save. force: write even when no part is marked changed (exit, purchase);
 	// full: serialize every part afresh (after loading, so the save is in this version's form).
 	// Nothing is written before the game is loaded, nor at a training step that locks saving.
