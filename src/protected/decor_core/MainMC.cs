@@ -163,11 +163,7 @@ public class MainMC : Scaleform.Movie {
 		movingID = objectID;
 		moving = ent.Visuals;
 		PlayerEntities.unRegister(ent);
-		PlayerEntities.dragType = ent.WhoAmI;
-		PlayerEntities.dragName = ent.name;
-		PlayerEntities.dragSize = new Vector2((float)moving.GetMember("length").GetNumber() / Entities.cSize,
-			(float)moving.GetMember("width").GetNumber() / Entities.cSize);
-		PlayerEntities.dragSlot = ent.WhoAmI == EntityTypes.DECOR ? ((Decor)ent).bindTo : PlaceType.shop;
+		getNests(ent.name, moving.GetMember("length").GetNumber(), moving.GetMember("width").GetNumber());
 		TryPlace(moving.GetMember("x").GetNumber(), moving.GetMember("y").GetNumber());
 	}
 
