@@ -52,7 +52,8 @@ public class FarmTests
 			"ui DragItem an_chicken fed\nmap DropItem 32\nmap DropItem 33\n" +            // the 2 chicken_food
 			"ui Boost 32\nui DragItem an_chicken hungry\nmap DropItem 32\nwait 3\n" +
 			"ui DragItem an_chicken fed\nmap DropItem 32\nui NABuy true\n" +              // no food: bought for 1 ruby
-			"ui ShopDrag an_chicken\nmap DropBuilding 1500 -200\nui NABuy true"));     // nest full: slot for 5 rubies
+			"ui ShopDrag an_chicken\nmap DropBuilding 1500 -200\nui NABuy true\n" +   // nest full: slot for 5 rubies
+			"ui Boost 32\nwait 1"));                                                     // quit with an egg ready
 		Assert.Contains("InterfaceMC.RebuyInstance.dataProvider[0].txtCount = \"Up to 3 (max 4)\"", said);
 		Assert.Equal(4, Play.Count(dir, "egg"));
 		Assert.Equal(0, Play.Count(dir, "chicken_food"));
@@ -60,6 +61,8 @@ public class FarmTests
 		JsonElement nest = Entity(dir, "nst_coop");
 		Assert.Equal("3", nest.GetProperty("slot").GetString());
 		Assert.Equal(3, nest.GetProperty("pets").GetArrayLength());
+		Play.Run(dir, "ui DragItem an_chicken hungry", "map DropItem 33", "wait 3", "quit");   // reloaded ids are one up
+		Assert.Equal(5, Play.Count(dir, "egg"));
 	}
 
 	[Fact]

@@ -70,20 +70,20 @@ public class ProgressTests
 		string said = Play.Run(dir, "wait 20", "ui TutorEvent false", "wait 1", "ui TutorEvent false", "wait 1",
 			"map TapObject 27", "wait 1", "ui DragItem gb_ empty", "ui TutorEvent true", "map DropItem 27", "map DropItem 28",
 			"wait 1", "ui TutorEvent false", "wait 1", "quit");
-		Assert.Contains("шаг HELLO_2", said.Substring(0, said.IndexOf("> ui TutorEvent")));	// when the ship's host arrived
-		Assert.Contains("шаг HARVEST_1", said);
+		Assert.Contains("Добро пожаловать на остров", said.Substring(0, said.IndexOf("> ui TutorEvent")));	// when the ship's host arrived
+		Assert.Contains("Нажмите на грядку.", said);
 		Assert.Contains("MainMC.GetArrow().point(MainMC.gb_empty#27", said);
-		Assert.Contains("шаг HARVEST_2", said);
-		int harvest3 = said.IndexOf("шаг HARVEST_3");
+		Assert.Contains("Собрать урожай» на грядки", said);
+		int harvest3 = said.IndexOf("Урожай собран");
 		Assert.True(harvest3 > said.IndexOf("> map DropItem 28"));	// not on the TutorEvent during the harvest
-		Assert.Contains("шаг BUILDMOVE_1", said);
+		Assert.Contains("Перетащите грядку на отмеченное место", said);
 		Assert.Equal(7, Get(dir, "player", "tutstep"));	// BUILDMOVE_1
 		Assert.Equal(10, Get(dir, "items", "wheat"));
 
 		said = Play.Run(dir, "ui StopTutor true", "wait 1", "quit");
 		string start = said.Substring(0, said.IndexOf("\nready"));
 		Assert.Contains("TutorialInstance.open()", start);
-		Assert.Contains("шаг BUILDMOVE_1", start);
+		Assert.Contains("Перетащите грядку на отмеченное место", start);
 		Assert.Contains("TutorialInstance.close()", said);
 		Assert.False(Play.Part(dir, "player").TryGetProperty("tutstep", out _));
 		Assert.Equal(4 + 20, Get(dir, "player", "exp"));	// harvest plus the tutorial's end

@@ -166,12 +166,13 @@ public class SystemTests
 	[Fact]
 	public void RateOpensTheAddressTheLinkServerAnswers()
 	{
-		string url;
+		string url, dir = Play.NewSaveDir();
 		using (HttpListener link = Play.Serve(out url, 200, "market://details?id=com.edendays"))
 		{
-			string said = Play.RunAt(Play.NewSaveDir(), Play.Offline, url, "ui GoGoogle false", "ui GoGoogle true", "wait 0.5", "quit");
+			string said = Play.RunAt(dir, Play.Offline, url, "ui GoGoogle false", "ui GoGoogle true", "wait 0.5", "quit");
 			Assert.Equal(1, said.Split("OpenURL market://details?id=com.edendays").Length - 1);
 		}
+		Assert.False(Play.Part(dir, "player").TryGetProperty("nolike", out _));	// not asked again
 		using (HttpListener link = Play.Serve(out url, 404, "no"))
 		{
 			string said = Play.RunAt(Play.NewSaveDir(), Play.Offline, url, "ui GoGoogle true", "wait 0.5", "quit");
@@ -192,7 +193,9 @@ public class SystemTests
 		Assert.Contains("ExitInstance.open()", said);
 		Assert.True(File.Exists(Path.Combine(dir, "Resort.json")));
 		g.Do("ui ExitGame true");
-		Assert.Contains((List<string>)g["UnityEngine.AndroidJavaObject", "calls"], c => c.EndsWith("scheduleLocalNotification(Загляните на свой курорт!, 86400)"));
+		string pushes = string.Join("\n", (List<string>)g["UnityEngine.AndroidJavaObject", "calls"]);
+		pushes = pushes.Substring(pushes.LastIndexOf("clearLocalNotifications"));	// the quit's schedule replaces ExitGame's
+		Assert.Equal(1, pushes.Split("scheduleLocalNotification(Загляните на свой курорт!, 86400)").Length - 1);
 		Assert.True((bool)g["UnityEngine.Application", "quitRequested"]);
 	}
 

@@ -179,12 +179,11 @@ public class TownTests
 	[Fact]
 	public void CarIsRepairedThenTrades()
 	{
-		string dir = Saved(2);
+		Assert.Contains("Нужен уровень 3", Play.Run(Play.NewSaveDir(), "ui StopTutor true", "wait 1", "map TapObject 24", "quit"));	// the fruit car, at level 1
+		string dir = Saved(3);
 		using (Game g = new Game(dir))
 		{
 			string fruit = Id(g.Said, @"CreateEntity\(""car_fruit0"", (\d+)\)");
-			string hotdog = Id(g.Said, @"CreateEntity\(""car_hotdog0"", (\d+)\)");
-			Assert.Contains("Нужен уровень 3", g.Do("map TapObject " + hotdog));
 			Assert.Contains("RepairInstance.open()", g.Do("map TapObject " + fruit));
 			Assert.Contains("className = \"car_fruit1\"", g.Do("ui TryRepair true"));
 			Assert.Contains("txtCar.text = \"0/3\"", g.Do("map TapObject " + fruit));

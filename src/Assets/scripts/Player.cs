@@ -287,6 +287,7 @@ public class Player: MonoBehaviour
 		if(www.error==null && www.text!=null && www.text!=string.Empty)
 		{
 			needLike=false;
+			needResave=true;
 			Debug.Log(www.text);
 			Application.OpenURL(www.text);
 		}

@@ -18,6 +18,7 @@ public class PushNotifications : MonoBehaviour
 
     public void GenPushes() {
 		Debug.Log ("gen pushes");
+		clearLocalNotifications ();
 		List<timeState> types = new List<timeState> ();
 		int minT;
 		foreach (Entity t in PlayerEntities.instance.farmEntities) {

@@ -182,8 +182,7 @@ public class Petholder : EntityBase
             {
                 JSONObject pet = new JSONObject(JSONObject.Type.OBJECT);
                 pet.AddField("state", this.petsInside[i].currentState.name);
-                if (this.petsInside[i].currentTimer >= 0)
-                    pet.AddField("time", this.petsInside[i].currentTimer.ToString());
+                pet.AddField("time", this.petsInside[i].currentTimer.ToString());
                 petData.Add(pet);
             }
             retData.AddField("pets", petData);
