@@ -1,4 +1,4 @@
-// Stand-in for the Tapjoy SDK (TapjoyPlugin): records the connect and the offer walls it was asked to show.
+// Stand-in for the Tapjoy SDK (TapjoyPlugin): records the connect and the offer walls it was asked to show, and prints each wall shown.
 using System.Collections.Generic;
 
 public static class TapjoyPlugin
@@ -13,6 +13,7 @@ public static class TapjoyPlugin
 	public static void ShowOffers()
 	{
 		calls.Add("offers");
+		UnityEngine.Debug.Log("Tapjoy offers wall shown");
 	}
 }
 

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine (Unity engine): AndroidJavaClass/AndroidJavaObject, the device's Java side; calls are recorded and answer defaults.
+// Stand-in for UnityEngine (Unity engine): AndroidJavaClass/AndroidJavaObject, the device's Java side; calls are recorded and answer
+// defaults; the local notifications scheduled and cleared are printed, as the device would show them.
 using System;
 using System.Collections.Generic;
 
@@ -19,7 +20,12 @@ namespace UnityEngine
 			return call;
 		}
 
-		public void Call(string methodName, params object[] args) { Record(methodName, args); }
+		public void Call(string methodName, params object[] args)
+		{
+			Record(methodName, args);
+			if (methodName == "scheduleLocalNotification") Debug.Log("Notification in " + args[1] + " s: " + args[0]);
+			if (methodName == "clearLocalNotifications") Debug.Log("Notifications cleared");
+		}
 
 		public T Call<T>(string methodName, params object[] args) { return Answer<T>(Record(methodName, args)); }
 
