@@ -34,7 +34,7 @@ public static class FacebookAndroid
 		}
 	}
 
-	// done(error, result JSON); a GET of "me", "me/friends..." or "app/scores" answers the test's data.
+	// done(error, result JSON); a GET of "me", "me/friends..." or "app/scores" answers the account's data.
 	public static void graphRequest(string path, string method, Dictionary<string, string> parameters, Action<string, string> done)
 	{
 		calls.Add(method + " " + path + Describe(parameters));
