@@ -124,7 +124,7 @@ public class BuildTests
 		string dir = SavedGame(i => i["ruby"] = 1, 2); // corn grows from level 2, for 2 minutes
 		string said = Play.Run(dir, "ui DragItem gb_ empty", "map DropItem 27", "map DropItem 28", "wait 3",
 			"ui DragItem gb_ wheat", "map DropItem 29", "ui Boost 29",
-			"ui DragItem gb_ corn", "map DropItem 27", "ui Boost 27",
+			"ui DragItem gb_ corn", "map DropItem 27", "wait 4", "ui Boost 27", // saved growing, then boosted
 			"map DropItem 28", "ui Boost 28", "quit");
 		Assert.Contains("gb_empty#29.playAnim(\"ready\"", After(said, "ui Boost 29")); // 1 minute: free
 		Assert.Contains("countRuby.text = \"0\"", After(said, "ui Boost 27"));

@@ -42,8 +42,10 @@ public class StartTests
 		Play.Run(dir, "quit");
 		JsonObject save = JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "Resort.json"))).AsObject();
 		JsonArray ents = JsonNode.Parse((string)save["entities"]).AsArray();
+		long now = System.DateTime.Now.Ticks / 10000000;
 		foreach (JsonNode e in ents)
 			if ((string)e["asset"] == "pro_pech") e["timer"] = "100";
+			else if ((string)e["posX"] == "10") e["timer"] = (now + 86400).ToString(); // bed 28: a day ahead, wheat takes a minute
 		save["entities"] = ents.ToJsonString();
 		File.WriteAllText(Path.Combine(dir, "Resort.json"), save.ToJsonString());
 		Play.Run(dir, "wait 1", "quit");
@@ -53,5 +55,7 @@ public class StartTests
 				Assert.Equal("idle", e.GetProperty("state").GetString());
 				Assert.Equal("bread", e.GetProperty("table")[0][0].GetProperty("name").GetString());
 			}
+			else if (e.TryGetProperty("posX", out JsonElement x) && x.GetString() == "10")
+				Assert.InRange(long.Parse(e.GetProperty("timer").GetString()), now + 1, now + 600); // still growing, for a minute, not a day
 	}
 }

@@ -232,7 +232,7 @@ public class Petholder : EntityBase
             long minTime = long.MaxValue;
             for (int i = 0; i < this.petsInside.Count; ++i)
             {
-                if (this.petsInside[i].currentState.type == StateType.BUSY && minTime > this.petsInside[i].currentTimer && this.petsInside[i].currentTimer > Clocks.time && this.petsInside[i].onHarvest == false)
+                if (this.petsInside[i].currentState != null && this.petsInside[i].currentState.type == StateType.BUSY && minTime > this.petsInside[i].currentTimer && this.petsInside[i].currentTimer > Clocks.time && this.petsInside[i].onHarvest == false)
                 {
                     petSeedID = i;
                     minTime = this.petsInside[i].currentTimer;

@@ -226,7 +226,7 @@ public class Entity : EntityBase
             currentTimer = long.Parse(data.GetField("timer").str);
             if (currentTimer > Clocks.time && currentTimer - Clocks.time > currentState.timer * 60)
             {
-                currentTimer = (long)(Clocks.time - currentState.timer * 60);
+                currentTimer = (long)(Clocks.time + currentState.timer * 60);
             }
         }
         if (currentTimer < 0)
@@ -829,6 +829,7 @@ public class Entity : EntityBase
             NerdFlurry.num("Cost", price) + NerdFlurry.gTime("Timeskip", currentTimer - Clocks.time));
         currentTimer = Clocks.time - 1;
         dTime = 0;
+        needResave = true;
         Update();
     }
 
