@@ -105,7 +105,6 @@ public class MovementHandler
         {
             if (MovementHandler.movers[i].mover.WhoAmI == EntityTypes.ANIMAL && !refreshNests.Contains(((Entity)MovementHandler.movers[i].mover).nestID))
                 refreshNests.Add(((Entity)MovementHandler.movers[i].mover).nestID);
-            else
             {
                 if (MovementHandler.movers[i].checkPause)
                     continue;

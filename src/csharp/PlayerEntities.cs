@@ -486,7 +486,7 @@ public class PlayerEntities : MonoBehaviour
             move = true;
         }
         visuals.Invoke("moveTo", new object[]{(int)proto.pos.x, (int)proto.pos.y, 0});
-        register(visuals);
+        register(proto);
         mapRoot.Invoke("order");
         if (Traning.isActive)
         {
@@ -1300,6 +1300,15 @@ public class PlayerEntities : MonoBehaviour
                 if (instance.tradeEntities[i].name == itemName)
                 {
                     ret.Add(instance.tradeEntities[i].Visuals);
+                }
+            }
+            break;
+        case EntityTypes.DECOR:
+            for (int i = 0; i < instance.decorEntities.Count; i ++)
+            {
+                if (instance.decorEntities[i].name == itemName)
+                {
+                    ret.Add(instance.decorEntities[i].Visuals);
                 }
             }
             break;

@@ -43,7 +43,7 @@ public class Plant : EntityBase
             this.percent = 100;
         else
             this.percent = 100 - ((dif/(this.growTime*60))*100);
-        if (this.percent >= 100)
+        if (this.percent >= 100 && this.lastAnim != fruitStages[fruitStages.Length-1].name)
             this.playAnimation(fruitStages[fruitStages.Length-1]);
         else if (this.percent >= this.nextPerc && this.percent < 100)
         {

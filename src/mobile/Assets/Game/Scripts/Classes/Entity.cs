@@ -74,6 +74,7 @@ public class Entity : EntityBase
     public Entity GetClone()
     {
         Entity ent = (Entity)this.MemberwiseClone();
+        ent.states = Array.ConvertAll(states, s => s.GetClone());
         ent.jobStack = new List<string>();
         ent.table = new List<DropStack>();
         ent.pos = new Vector2(0, 0);

@@ -18,6 +18,11 @@ public class EntityState
     public changeViewType AutoChangeType;
     public Situation[] situations = new Situation[0];
 
+    public EntityState GetClone()
+    {
+        return (EntityState)MemberwiseClone();
+    }
+
     public int getIcon()
     {
         return iconID;
