@@ -143,6 +143,11 @@ public class TownTests
 			g.Do("map TapObject " + b, "ui DragItem storage bread", "ui OnMenuDrop " + b, "ui ShopClose " + b, "ui callFriend false James");
 			said = g.Do("map TapObject " + a, "ui ShopClose " + a, "wait 1");
 			Assert.Contains("car_delivery1#", g.Do("ui DropReached 2 1 " + Id(said, Trip)));	// the van drives
+		}
+		using (Game g = new Game(dir))	// the trade runs on after a restart, its timer part done
+		{
+			string a = Id(g.Said, @"CreateEntity\(""sh_playground"", (\d+)\)");
+			Assert.Matches(@"TimerInstance\.fltTimer = \d", g.Do("map TapObject " + a));
 			Assert.Contains("bubble(1, 1)", g.Do("ui Boost " + a));
 			Assert.Contains("countMoney, -2, 13, 0)", g.Do("map TapObject " + a));
 		}
@@ -170,8 +175,11 @@ public class TownTests
 			said = g.Do("ui DragItem storage apple", "ui OnMenuDrop " + a);
 			Assert.Contains("RepairInstance.txtName.text = \"Фургон\"", said);	// van full
 		}
-		using (Game g = new Game(dir))	// the order not yet traded comes back as it was, nothing to collect
+		using (Game g = new Game(dir))	// the order not yet traded comes back as it was, nothing to collect, and can still be changed
+		{
 			Assert.Contains("txtCar.text = \"5/5\"", g.Do("map TapObject " + Id(g.Said, @"CreateEntity\(""sh_playground"", (\d+)\)")));
+			Assert.Contains("txtCar.text = \"4/5\"", g.Do("ui ShopRemove egg"));
+		}
 		Assert.Equal(2000 - 150, Play.Count(dir, "coin"));
 		Assert.Equal(5, Play.Count(dir, "egg"));
 	}

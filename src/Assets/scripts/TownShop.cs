@@ -99,7 +99,7 @@ public class TownShop : EntityBase
                 if (count <= 0) { storeRecount(); return; }
             }
 
-            timeNum += pair.Value;
+            timeNum += currentJob.requiredItems[pair.Key]; // as cut to the goods in storage
         }
     }
 
@@ -107,7 +107,7 @@ public class TownShop : EntityBase
     {
         if (currentJob == null || currentJob.requiredItems.Count < 1 || !PlayerItems.Enought(currentJob.requiredItems) ) return; // No trade, why start?
 
-        if (CarPark.instance.delivery.onTheRun) { CameraMovie.centerOn( CarPark.instance.delivery.Visuals ); return; } // van is busy!
+        if (!isCar && CarPark.instance.delivery.onTheRun) { CameraMovie.centerOn( CarPark.instance.delivery.Visuals ); return; } // van is busy!
 
         if (workerID == string.Empty && !isCar)   // Town shop & no worker + need to open friend menu
         {
@@ -214,7 +214,11 @@ public class TownShop : EntityBase
             mySlot = new Vector2(int.Parse(arr[0]),int.Parse(arr[1]));
         }
         
-        if (lastSave.HasField("job"))  currentJob = new TraderLot(lastSave.GetField("job"));
+        if (lastSave.HasField("job"))
+        {
+            currentJob = new TraderLot(lastSave.GetField("job"), myGoods);
+            timeNum = currentJob.totalGoods; // timeNum isn't saved: the job's goods give it back
+        }
 
 
         if (lastSave.HasField("worker"))

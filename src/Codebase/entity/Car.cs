@@ -306,7 +306,8 @@ public class Car : EntityBase {
 				asShop.iconID = faceIcon + GUID.carKey;
 		}
 		if (!delivery && obj.HasField ("job")) {
-			asShop.currentJob = new TraderLot (obj.GetField ("job"));
+			asShop.currentJob = new TraderLot (obj.GetField ("job"), asShop.myGoods);
+			asShop.timeNum = asShop.currentJob.totalGoods;
 			if (asShop.currentJob.timer < Clocks.time && asShop.currentJob.timer != 0) {
 				asShop.currentJob.timer = -1;
 				asShop.bubble = 1;

@@ -20,7 +20,7 @@ public class TraderLot
         asBuyer.maxGoods = 5;
     }
 
-    public TraderLot(JSONObject data)
+    public TraderLot(JSONObject data, List<string> goods) : this(goods)
     {   // Load order of limited goods from JSON
         requiredItems.Clear();
         reward = 0;
