@@ -416,7 +416,9 @@ public class Landmark : MonoBehaviour
         while (firstSkip || PlayerEntities.simpleCheck((int)(pos.x / Entities.cSize), (int)(pos.y / Entities.cSize), 1, 1))
         {
             firstSkip = false;
-            int val = UnityEngine.Random.Range(0, Landmark.townOwned);
+            int val = UnityEngine.Random.Range(0, Landmark.townOwned + 1);
+            if (val >= Landmark.instance.beachRoot)
+                val++;
             if (val == 0 || UnityEngine.Random.value > 0.5f)
             {
                 pos.y = Landmark.instance.blockRoots[val].y + Entities.cSize * 7;

@@ -118,7 +118,6 @@ public class Harbor : MonoBehaviour {
 				        ship.Visuals.Invoke("playAnim", "p_move", true);
 				        phase = 2;
 				        MovementHandler.movers.Add(new SingleMover(ship, moveArrival2, false));
-				        SoundControl.PlaySound("ship", true);
                     } else {
 				        phase = 0;
                     }

@@ -14,9 +14,9 @@ public class FarmPlace{
 
 	public void oFence(int myNum, bool amOn){
 		if (checkNeed(up, amOn)){
-			if (fenceUp == null || fenceUp.IsNull() || up == Landmark.farmOwned + 1){
+			if (fenceUp == null || fenceUp.IsNull() || up == Landmark.farmOwned + 1 || (up == 0 && myNum == Landmark.farmOwned + 1)){
 				string fenceClass;
-				if (up == Landmark.farmOwned + 1){
+				if (up == Landmark.farmOwned + 1 || (up == 0 && myNum == Landmark.farmOwned + 1)){
 					fenceClass = "fn_x10s_right";
 				} else {
 					fenceClass = "fn_x10";
