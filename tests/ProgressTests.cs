@@ -161,6 +161,13 @@ public class ProgressTests
 				Assert.Contains("QuestMenuInstance.dataProvider[" + i + "].imgIcon", said);
 			Assert.Equal(6, Play.Part(dir, "story").GetArrayLength());
 		}
+		Edit(dir, "player", "lvl", 5, "exp", 149);	// level 6 reached in play: tree quests join the kinds given
+		Edit(dir, "items", "ruby", 5000);
+		string lines = "map TapObject 27\nui DragItem gb_ empty\nmap DropItem 27\nwait 2\nui DropReached -3 2 0\n";
+		for (int i = 0; i < 10; i++)
+			foreach (string q in new[] { "q_eggs", "q_bakery", "goNuts", "plantSeeds", "craftFast", "craftLong", "massSell", "shopSell", "plantTree" })
+				lines += "ui OpenQuest " + q + "\nui BoostQuest 0\nui BoostQuest 1\nui BoostQuest 2\nui CloseQuest true\n";
+		Assert.Contains("txtQuest = \"plantTree\"", Play.Run(dir, lines + "quit"));
 	}
 
 	[Fact]

@@ -90,7 +90,7 @@ public class StoryList : MonoBehaviour
 
         List<string> tradableEntities = Entities.tradeFilter();
         Dictionary<string, float> trees = Entities.getTreeFill();
-        if (Player.instance.level < 6 || trees["total"] > 3.5f) genTypes.Remove(qGenType.plantTree);
+        bool noTrees = (Player.instance.level < 6 || trees["total"] > 3.5f) && genTypes.Remove(qGenType.plantTree);  // out of this pick only
         // Collect what we have to spare
         Dictionary<string, int> toSpare = new Dictionary<string, int>();
         int minAmount = int.MaxValue;
@@ -135,6 +135,7 @@ public class StoryList : MonoBehaviour
             temp.madeBy = genTypes[UnityEngine.Random.Range(0, genTypes.Count)];
         }
         genTypes.Remove(temp.madeBy);
+        if (noTrees) genTypes.Add(qGenType.plantTree);
 
         List<string> tmpList;
         StoryItem toAdd;
