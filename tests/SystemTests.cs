@@ -196,6 +196,8 @@ public class SystemTests
 		string pushes = string.Join("\n", (List<string>)g["UnityEngine.AndroidJavaObject", "calls"]);
 		pushes = pushes.Substring(pushes.LastIndexOf("clearLocalNotifications"));	// the quit's schedule replaces ExitGame's
 		Assert.Equal(1, pushes.Split("scheduleLocalNotification(Загляните на свой курорт!, 86400)").Length - 1);
+		int toWeekend = (12 - (int)DateTime.Today.DayOfWeek) % 7;	// days to Friday: this week's weekend reminder
+		Assert.Equal(toWeekend == 0 ? 0 : 1, pushes.Split("гости ждут!, " + toWeekend * 86400 + ")").Length - 1);
 		Assert.True((bool)g["UnityEngine.Application", "quitRequested"]);
 	}
 

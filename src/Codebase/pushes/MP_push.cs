@@ -51,7 +51,7 @@ public class PushNotifications : MonoBehaviour
 
 		}
 		if (toWeekend != 0)
-			scheduleLocalNotification (Language.GetValue ("not_last_day"), 7 * 24 * 60 * 60);
+			scheduleLocalNotification (Language.GetValue ("not_last_day"), toWeekend * 24 * 60 * 60);
     }
 
 	bool setNotif(timeState t){
