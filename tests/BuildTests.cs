@@ -57,6 +57,20 @@ public class BuildTests
 		// the 4th bed: 10 coins, half dearer for each of the 3 standing
 		Assert.Equal(275, Play.Count(dir, "coin"));
 		Assert.Equal("empty", Bed(dir, 6, 1).GetProperty("state").GetString());
+
+		// level 4 with no bakery, four apple trees (the most allowed), the first with its last fruit left
+		dir = SavedGame(i => { }, 4);
+		string file = Path.Combine(dir, "Resort.json");
+		JsonObject save = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		JsonArray ents = JsonNode.Parse((string)save["entities"]).AsArray();
+		ents.Remove(ents.First(e => (string)e["asset"] == "pro_pech"));
+		ents.First(e => (string)e["asset"] == "tr_apple")["drop"] = "2";
+		foreach (int x in new[] { 22, 24, 26 }) ents.Add(JsonNode.Parse("{\"asset\":\"tr_apple\",\"posX\":\"" + x + "\",\"posY\":\"2\"}"));
+		save["entities"] = ents.ToJsonString();
+		File.WriteAllText(file, save.ToJsonString());
+		said = Play.Run(dir, "ui DragItem tr_ harvest", "map DropItem 30", "ui changeLang 2", "ui changeLang 1", "quit");
+		Assert.Contains("ShopInstance.dataProvider[2].txtName = \"Bakery shop\"", said);	// locked, sorted by the level of the bakery it needs
+		Assert.Matches("ShopInstance\\.dataProvider\\[\\d\\]\\.txtName = \"Яблоня\"", said);	// picked bare: one more may be planted, the shop shows it again
 	}
 
 	[Fact]

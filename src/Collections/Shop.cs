@@ -32,6 +32,7 @@ public class ShopItem
         visuals.SetMember("txtName", Language.GetValue(this.itemName));
 
         isOn = (type.disabled == disableType.ENABLED);
+        display = true;
         visuals.SetMember("lock", !isOn);
 
         if (isOn)
@@ -180,13 +181,13 @@ public class Shop
              delegate(ShopItem x, ShopItem y)
              {
                  if (x.needLevel > y.needLevel ||
-                     (x.needLevel == y.needLevel && x.itemName.StartsWith("an_")) ||
-                     (!x.isOn && y.isOn))
+                     (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") && !y.itemName.StartsWith("an_")) ||
+                     (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") == y.itemName.StartsWith("an_") && !x.isOn && y.isOn))
                      return 1;
 
                  if (x.needLevel < y.needLevel ||
-                      (x.needLevel == y.needLevel && y.itemName.StartsWith("an_")) ||
-                      (x.isOn && !y.isOn))
+                      (x.needLevel == y.needLevel && y.itemName.StartsWith("an_") && !x.itemName.StartsWith("an_")) ||
+                      (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") == y.itemName.StartsWith("an_") && x.isOn && !y.isOn))
                      return -1;
 
                  return String.Compare(x.itemName, y.itemName);
@@ -204,13 +205,13 @@ public class Shop
     public static int compByLvl(ShopItem x, ShopItem y)
     {
         if (x.needLevel > y.needLevel ||
-            (x.needLevel == y.needLevel && x.itemName.StartsWith("an_")) ||
-            (!x.isOn && y.isOn))
+            (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") && !y.itemName.StartsWith("an_")) ||
+            (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") == y.itemName.StartsWith("an_") && !x.isOn && y.isOn))
             return 1;
 
         if (x.needLevel < y.needLevel ||
-             (x.needLevel == y.needLevel && y.itemName.StartsWith("an_")) ||
-             (x.isOn && !y.isOn))
+             (x.needLevel == y.needLevel && y.itemName.StartsWith("an_") && !x.itemName.StartsWith("an_")) ||
+             (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") == y.itemName.StartsWith("an_") && x.isOn && !y.isOn))
             return -1;
 
         return String.Compare(x.itemName, y.itemName);
