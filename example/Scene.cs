@@ -55,7 +55,7 @@ public static class Scene
 				case "ui": Answer(SFCamera.SFMgr.Deliver("InterfaceMC", w[1], args)); Engine.Frame(); break;
 				case "map": Answer(SFCamera.SFMgr.Deliver("MainMC", w[1], args)); Engine.Frame(); break;
 				case "wait": Wait(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
-				case "mouse": Input.SetMouse(w[1] == "down", new Vector2(float.Parse(w[2]), float.Parse(w[3]))); Engine.Frame(); break;
+				case "mouse": Input.SetMouse(w[1] == "down", new Vector2(float.Parse(w[2], System.Globalization.CultureInfo.InvariantCulture), float.Parse(w[3], System.Globalization.CultureInfo.InvariantCulture))); Engine.Frame(); break;
 				case "pinch": Pinch(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 				case "key": Input.PressKey(KeyCode.Escape); Engine.Frame(); Engine.Frame(); break;
 				case "quit": Application.Quit(); Engine.Frame(); break;

@@ -117,7 +117,7 @@ public class Clocks : MonoBehaviour
         }
         else
         {
-            return timeSpan.Hours + ":"
+            return (int)timeSpan.TotalHours + ":"
                     + string.Format("{0:D2}", timeSpan.Minutes) + ":"
                     + string.Format("{0:D2}", timeSpan.Seconds);
         }

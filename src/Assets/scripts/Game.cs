@@ -82,7 +82,7 @@ public class Game : MonoBehaviour {
 
 	public static void versionUpdate(){
 		if (Profile.gameVersion < 0.15f){
-			if (Player.instance.level == 13){
+			if (Player.instance.level >= 13){
 				PlayerItems.AddItem("pumpkin", 3, null, true); 
 			}
 			if (Player.instance.level >= 14){

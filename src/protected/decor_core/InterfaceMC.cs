@@ -177,7 +177,9 @@ public class InterfaceMC : Scaleform.Movie {
 	}
 
 	public void Boost(int objectID) {
-		PlayerEntities.GetByID(objectID, EntityTypes.NONE).boost();
+		EntityBase ent = PlayerEntities.GetByID(objectID, EntityTypes.NONE);
+		if (ent != null)
+			ent.boost();
 	}
 
 	public void ShowHint(string stateName) { //used in Factory list

@@ -857,6 +857,7 @@ public class GUID
                     }                    
                 }
             }
+            holder.SetArraySize(i);
         }
         else
         {

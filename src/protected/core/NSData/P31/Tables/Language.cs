@@ -37,7 +37,7 @@ public class Language : MonoBehaviour {
 					}
 			} else
 				if (cols.Length > curIndex && cols[0] != string.Empty) //skip empty string or deffine vals
-				values.Add(cols[0].ToLower(), cols[curIndex].Replace("\\r", "\r\n"));
+				values[cols[0].ToLower()] = cols[curIndex].Replace("\\r", "\r\n");
 		}
 	}
 
@@ -68,9 +68,9 @@ public class Language : MonoBehaviour {
 	/// <param name="valueB">Value for placholder %b</param>
 	/// <returns> translated string with filled fields</returns>	
 	public static string GetValue(string key, string valueA, string valueB) {
-		key = key.ToLower();
-		if (key != string.Empty && values != null && values.ContainsKey(key)) {
-			string res = (string)values[key];
+		string low = key.ToLower();
+		if (key != string.Empty && values != null && values.ContainsKey(low)) {
+			string res = (string)values[low];
 			res = res.Replace("%n", "\n");
 			if (res.Trim() == string.Empty) //something wrong just return key
 				res = key;
