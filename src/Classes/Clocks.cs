@@ -14,6 +14,7 @@ public class Clocks : MonoBehaviour
     public static List<ForAnim> animQueue = new List<ForAnim>();
 
     public static bool escReady = true;
+    private bool escPressed = false; // caught each frame, read in the fixed step
 
     public static float storageHide = -1;
     public static float touristHide = -1;
@@ -27,11 +28,16 @@ public class Clocks : MonoBehaviour
         time = DateTime.Now.Ticks / 10000000;
     }
 
+    private void Update()
+    {
+        escPressed |= Input.GetKeyDown(KeyCode.Escape);
+    }
+
     private void FixedUpdate()
     {
         if (Game.waitLoad) { return; }
 
-        if (Input.GetKeyDown(KeyCode.Escape) && GUID.ready)
+        if (escPressed && GUID.ready)
         {
             if (escReady)
             {
@@ -48,6 +54,7 @@ public class Clocks : MonoBehaviour
             }
         }
         else { escReady = true; }
+        escPressed = false;
 
         if (GUID.lastFriendCall && !GUID.friendMenu.GetMember("isOpen").GetBool()) { GUID.toFriendMenu(false); }
         
