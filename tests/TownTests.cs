@@ -180,6 +180,7 @@ public class TownTests
 			Assert.Contains("txtCar.text = \"5/5\"", g.Do("map TapObject " + Id(g.Said, @"CreateEntity\(""sh_playground"", (\d+)\)")));
 			Assert.Contains("txtCar.text = \"4/5\"", g.Do("ui ShopRemove egg"));
 		}
+		Assert.Contains("\"egg\":\"4\"", Saved(dir, "sh_playground"));	// the changed order is saved
 		Assert.Equal(2000 - 150, Play.Count(dir, "coin"));
 		Assert.Equal(5, Play.Count(dir, "egg"));
 	}

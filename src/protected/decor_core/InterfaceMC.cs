@@ -244,6 +244,7 @@ public class InterfaceMC : Scaleform.Movie {
 				face = CarPark.instance.delivery;
 			if (((TownShop)objDrop).currentJob.moveGoods(MainMC.activeItem, 1, face.maxCargo)) {
 				((TownShop)objDrop).storeRecount();
+				objDrop.needResave = true;
 				GUID.toShopMenu((TownShop)objDrop, null);
 				PlayerItems.visuals.Invoke("update");
 			} else {//overload : go repair
@@ -393,6 +394,7 @@ public class InterfaceMC : Scaleform.Movie {
 			face_cl = CarPark.instance.delivery.maxCargo;
 		((TownShop)face).currentJob.moveGoods(itemName, -1, face_cl);
 		((TownShop)face).storeRecount();
+		face.needResave = true;
 		GUID.toShopMenu((TownShop)face, null);
 	}
 
