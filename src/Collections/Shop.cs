@@ -177,22 +177,7 @@ public class Shop
             }
         }
 
-        tmpShopItems.Sort(
-             delegate(ShopItem x, ShopItem y)
-             {
-                 if (x.needLevel > y.needLevel ||
-                     (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") && !y.itemName.StartsWith("an_")) ||
-                     (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") == y.itemName.StartsWith("an_") && !x.isOn && y.isOn))
-                     return 1;
-
-                 if (x.needLevel < y.needLevel ||
-                      (x.needLevel == y.needLevel && y.itemName.StartsWith("an_") && !x.itemName.StartsWith("an_")) ||
-                      (x.needLevel == y.needLevel && x.itemName.StartsWith("an_") == y.itemName.StartsWith("an_") && x.isOn && !y.isOn))
-                     return -1;
-
-                 return String.Compare(x.itemName, y.itemName);
-             }
-        );
+        tmpShopItems.Sort(compByLvl);
 
         data.SetArraySize((uint)tmpShopItems.Count);
         for (int i = 0; i < tmpShopItems.Count; i++)
