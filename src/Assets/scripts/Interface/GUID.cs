@@ -684,7 +684,7 @@ public class GUID
     public static void toRepairMenu()
     {
         if (!ready) { return; }
-        CameraMovie.centerOn(PlayerEntities.premade[1]);
+        CameraMovie.centerOn(PlayerEntities.premade[(int)premadeObject.Storage]);
 
         UIroot.Invoke("closeAllWindows");
         MainMC.lastTap = -1;
@@ -729,7 +729,7 @@ public class GUID
     public static void toHotel()
     {
         if (!ready) { return; }
-        CameraMovie.centerOn(PlayerEntities.premade[2]);
+        CameraMovie.centerOn(PlayerEntities.premade[(int)premadeObject.Hotel]);
 
         UIroot.Invoke("closeAllWindows");
         needed.Clear();
@@ -1127,7 +1127,7 @@ public class GUID
     public static void toPort()
     {
         if (!ready) { return; }
-        CameraMovie.centerOn(PlayerEntities.premade[4]);
+        CameraMovie.centerOn(PlayerEntities.premade[(int)premadeObject.Port]);
 
         UIroot.Invoke("closeAllWindows");
         // Проставляем в окно описание задачи
