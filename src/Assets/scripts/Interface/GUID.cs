@@ -1727,10 +1727,10 @@ public class GUID
         Player.tryLike = false;
         Player.tryLikeSession = false;
         starMenu.GetMember("txtName").SetMember("text", Language.GetValue("fc_starname"));
-        string i = "";
-        if(Game.gameName == Game.AMAZON_RESORT_NAME) i = Language.GetValue("fc_amamark");
-        else i = Language.GetValue("fc_goomark");
-        starMenu.GetMember("txtText").SetMember("text", Language.GetValue("fc_startext", i));
+        string rateText = "";
+        if(Game.gameName == Game.AMAZON_RESORT_NAME) rateText = Language.GetValue("fc_amamark");
+        else rateText = Language.GetValue("fc_goomark");
+        starMenu.GetMember("txtText").SetMember("text", Language.GetValue("fc_startext", rateText));
         starMenu.GetMember("txtButton").SetMember("text", Language.GetValue("fc_gostar"));
         starMenu.GetMember("txtCancel").SetMember("text", Language.GetValue("fc_nostar"));
         starMenu.Invoke("open");
@@ -1778,15 +1778,15 @@ public class GUID
         inviteMenu.GetMember("txtCheck").SetMember("text", Language.GetValue("fc_checkall"));
 
         Scaleform.Value dp = inviteMenu.GetMember("dataProvider");
-        Friend[] PC = Friends.instance.notRealFriends(true);
+        Friend[] invitees = Friends.instance.notRealFriends(true);
         int count;
-        if (PC == null)
+        if (invitees == null)
         {
             count = 0;
         }
         else
         {
-            count = PC.Length;
+            count = invitees.Length;
         }
         dp.SetArraySize((uint)count);
 
@@ -1799,8 +1799,8 @@ public class GUID
             }
             // Получаем объект InviteElement и записываем в него данные:
             Scaleform.Value cur = dp.GetElement((uint)i);
-            cur.SetMember("txtName", PC[i].Name);
-            cur.SetMember("txtID", PC[i].FBid);
+            cur.SetMember("txtName", invitees[i].Name);
+            cur.SetMember("txtID", invitees[i].FBid);
         }
         inviteMenu.Invoke("open");
     }
