@@ -92,19 +92,19 @@ public class ShopItem
             }
         }
 
-        bool checker = true;
+        bool clearMagic = true;
         if (this.itemName.StartsWith("dec_"))
         {
-            int turnover = ((Decor)Entities.GetEntityPrefab(this.itemName)).tourBonus;
-            if (turnover > 0)
+            int tourBonus = ((Decor)Entities.GetEntityPrefab(this.itemName)).tourBonus;
+            if (tourBonus > 0)
             {
                 visuals.SetMember("imgMagic", 5);
                 visuals.SetMember("txtMagic", ((Decor)Entities.GetEntityPrefab(this.itemName)).tourBonus.ToString());
-                checker = false;
+                clearMagic = false;
             }
         }
         
-        if (checker)
+        if (clearMagic)
         {
             visuals.SetMember("imgMagic", 0);
             visuals.SetMember("txtMagic", string.Empty);
