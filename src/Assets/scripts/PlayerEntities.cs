@@ -397,55 +397,55 @@ public class PlayerEntities : MonoBehaviour
         int timeTake = ShopTable.getTime(eName);
         if (proto.WhoAmI == EntityTypes.GARDENBED || proto.WhoAmI == EntityTypes.FACTORY)
         {
-            Entity explosion = ((Entity)proto).GetClone();
+            Entity created = ((Entity)proto).GetClone();
             if (timeTake > 0)
             {
-                explosion.GetStateByName("build").timer = timeTake;
-                explosion.init(assignID, visuals, "build");
+                created.GetStateByName("build").timer = timeTake;
+                created.init(assignID, visuals, "build");
             }
             else
-                explosion.init(assignID, visuals);
-            instance.farmEntities.Add(explosion);
-            register(explosion);
+                created.init(assignID, visuals);
+            instance.farmEntities.Add(created);
+            register(created);
             mapRoot.Invoke("order");
         }
         else if (proto.WhoAmI == EntityTypes.PLANT)
         {
-            Plant explosion = ((Plant)proto).GetClone();
-            explosion.init(assignID, visuals);
-            instance.plantEntities.Add(explosion);
-            register(explosion);
+            Plant created = ((Plant)proto).GetClone();
+            created.init(assignID, visuals);
+            instance.plantEntities.Add(created);
+            register(created);
             mapRoot.Invoke("order");
         }
         else if (proto.WhoAmI == EntityTypes.NEST)
         {
-            Petholder explosion = ((Petholder)proto).GetClone();
-            explosion.init(assignID, visuals);
-            instance.nestEntities.Add(explosion);
-            register(explosion);
+            Petholder created = ((Petholder)proto).GetClone();
+            created.init(assignID, visuals);
+            instance.nestEntities.Add(created);
+            register(created);
             mapRoot.Invoke("order");
         }
         else if (proto.WhoAmI == EntityTypes.ANIMAL)
         {
-            Entity explosion = ((Entity)proto).GetClone();
-            explosion.init(assignID, visuals);
-            instance.farmEntities.Add(explosion);
-            destNest.addPet(explosion);
+            Entity created = ((Entity)proto).GetClone();
+            created.init(assignID, visuals);
+            instance.farmEntities.Add(created);
+            destNest.addPet(created);
         }
         else if (proto.WhoAmI == EntityTypes.SHOP)
         {
-            TownShop explosion = ((TownShop)proto).GetClone();
-            explosion.mySlot = destSlot;
-            explosion.init(assignID, visuals);
-            instance.tradeEntities.Add(explosion);
-            Fireworks.instance.onEntity(explosion.pos + Landmark.instance.blockRoots[(int)explosion.mySlot.x]);
+            TownShop created = ((TownShop)proto).GetClone();
+            created.mySlot = destSlot;
+            created.init(assignID, visuals);
+            instance.tradeEntities.Add(created);
+            Fireworks.instance.onEntity(created.pos + Landmark.instance.blockRoots[(int)created.mySlot.x]);
         }
         else if (proto.WhoAmI == EntityTypes.DECOR)
         {
-            Decor explosion = ((Decor)proto).GetClone();
-            explosion.mySlot = destSlot;
-            explosion.init(assignID, visuals);
-            instance.decorEntities.Add(explosion);
+            Decor created = ((Decor)proto).GetClone();
+            created.mySlot = destSlot;
+            created.init(assignID, visuals);
+            instance.decorEntities.Add(created);
         }
 
 
