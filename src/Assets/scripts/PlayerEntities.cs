@@ -1000,14 +1000,14 @@ public class PlayerEntities : MonoBehaviour
 
         if (instance.wilds != null)
         {
-            Dictionary<string, Plant> proto2 = Entities.getTagged();
+            Dictionary<string, Plant> wildProtos = Entities.getTagged();
             ob = new JSONObject(instance.wilds.text);
             bool revert = true;
             foreach (JSONObject o in ob.list)
             {
                 revert = !revert;
                 string[] cont = o.str.Split(new char[]{'_'});
-                if (!proto2.ContainsKey(cont[0]))
+                if (!wildProtos.ContainsKey(cont[0]))
                 {
                     continue;
                 }
@@ -1018,7 +1018,7 @@ public class PlayerEntities : MonoBehaviour
                         continue;
                     for (int i = wildCuts[cell]; i > 0 && cont[0] != string.Empty; i --)
                     {
-                        cont[0] = proto2[cont[0]].turnOnDestroy;
+                        cont[0] = wildProtos[cont[0]].turnOnDestroy;
                     }
                     if (cont [0] == string.Empty)
                     {
@@ -1026,7 +1026,7 @@ public class PlayerEntities : MonoBehaviour
                         continue;
                     }
                 }
-                Plant created = proto2[cont[0]].GetClone();
+                Plant created = wildProtos[cont[0]].GetClone();
                 instance.wildEntities.Add(created);
                 created.init(assignID, int.Parse (cont [1]), int.Parse (cont [2]));
                 created.revert = revert;
