@@ -308,7 +308,7 @@ public class Landmark : MonoBehaviour
 
     public static Vector2 slotMatch(Value Visuals, PlaceType type, string unName)
     {
-        return Landmark.slotMatch((float)(Visuals.GetMember("x").GetNumber() + 0.5 * (double)Visuals.GetMember("length").GetNumber()) / Entities.cSize, (float)(Visuals.GetMember("y").GetNumber() + 0.5 * (double)Visuals.GetMember("width").GetNumber()) / Entities.cSize, type, unName);
+        return Landmark.slotMatch((float)(Visuals.GetMember("x").GetNumber() + 0.5 * Visuals.GetMember("length").GetNumber()) / Entities.cSize, (float)(Visuals.GetMember("y").GetNumber() + 0.5 * Visuals.GetMember("width").GetNumber()) / Entities.cSize, type, unName);
     }
 
     public static Vector2 slotMatch(float x, float y, PlaceType type, string unName = "")

@@ -833,7 +833,7 @@ public class PlayerEntities : MonoBehaviour
 
         for (int i = 0; i < Landmark.instance.blockRoots.Length; i ++)
         {
-            Landmark.rootNests.Add((Value)mapRoot.Invoke("CreateContainer", new object[]{true}));
+            Landmark.rootNests.Add(mapRoot.Invoke("CreateContainer", new object[]{true}));
             Landmark.rootNests[i].SetMember("width", (int)Entities.cSize * 7);
             Landmark.rootNests[i].SetMember("length", (int)Entities.cSize * 7);
             Landmark.rootNests[i].Invoke("moveTo", new object[]{(int)Landmark.instance.blockRoots[i].x, (int)Landmark.instance.blockRoots[i].y, 0});
@@ -841,7 +841,7 @@ public class PlayerEntities : MonoBehaviour
         }
         Landmark.rootNests[0].SetMember("length", (int)Entities.cSize * 5);
 
-        hotelBlock = (Value)mapRoot.Invoke("CreateContainer", new object[]{true});
+        hotelBlock = mapRoot.Invoke("CreateContainer", new object[]{true});
         hotelBlock.SetMember("width", (int)Entities.cSize * 2.75f);
         hotelBlock.SetMember("length", (int)Entities.cSize * 8);
         hotelBlock.Invoke("moveTo", new object[]{(int)Landmark.instance.blockRoots[0].x + (int)Entities.cSize * 5.5f, (int)Landmark.instance.blockRoots[0].y, 0});
@@ -854,7 +854,7 @@ public class PlayerEntities : MonoBehaviour
 
         for (int i = 0; i < 3; i ++)
         {
-            harborBlocks.Add((Value)mapRoot.Invoke("CreateContainer", new object[]{true}));
+            harborBlocks.Add(mapRoot.Invoke("CreateContainer", new object[]{true}));
         }
 
         harborBlocks[0].SetMember("width", (int)Entities.cSize * 2.75f);
