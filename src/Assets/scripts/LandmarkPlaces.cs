@@ -154,8 +154,7 @@ public class RoadSign {
 
 	public void check(int frame){
 		if (Visuals == null && (int)frames.x <= frame && (int)frames.y > frame){
-			int Z = -6;
-			Visuals = PlayerEntities.mapRoot.Invoke("CreateEntity", premadeObject.RoadSign.ToString(), Z);
+			Visuals = PlayerEntities.mapRoot.Invoke("CreateEntity", premadeObject.RoadSign.ToString(), -(int)premadeObject.RoadSign);
 			Visuals.Invoke("moveTo", (int)place.x, (int)place.y, 0);
 			Visuals.SetMember("reverse", revert);
 		} else if (Visuals != null && ((int)frames.x > frame || (int)frames.y <= frame)){
