@@ -397,55 +397,55 @@ public class PlayerEntities : MonoBehaviour
         int timeTake = ShopTable.getTime(eName);
         if (proto.WhoAmI == EntityTypes.GARDENBED || proto.WhoAmI == EntityTypes.FACTORY)
         {
-            Entity explosion = ((Entity)proto).GetClone();
+            Entity created = ((Entity)proto).GetClone();
             if (timeTake > 0)
             {
-                explosion.GetStateByName("build").timer = timeTake;
-                explosion.init(assignID, visuals, "build");
+                created.GetStateByName("build").timer = timeTake;
+                created.init(assignID, visuals, "build");
             }
             else
-                explosion.init(assignID, visuals);
-            instance.farmEntities.Add(explosion);
-            register(explosion);
+                created.init(assignID, visuals);
+            instance.farmEntities.Add(created);
+            register(created);
             mapRoot.Invoke("order");
         }
         else if (proto.WhoAmI == EntityTypes.PLANT)
         {
-            Plant explosion = ((Plant)proto).GetClone();
-            explosion.init(assignID, visuals);
-            instance.plantEntities.Add(explosion);
-            register(explosion);
+            Plant created = ((Plant)proto).GetClone();
+            created.init(assignID, visuals);
+            instance.plantEntities.Add(created);
+            register(created);
             mapRoot.Invoke("order");
         }
         else if (proto.WhoAmI == EntityTypes.NEST)
         {
-            Petholder explosion = ((Petholder)proto).GetClone();
-            explosion.init(assignID, visuals);
-            instance.nestEntities.Add(explosion);
-            register(explosion);
+            Petholder created = ((Petholder)proto).GetClone();
+            created.init(assignID, visuals);
+            instance.nestEntities.Add(created);
+            register(created);
             mapRoot.Invoke("order");
         }
         else if (proto.WhoAmI == EntityTypes.ANIMAL)
         {
-            Entity explosion = ((Entity)proto).GetClone();
-            explosion.init(assignID, visuals);
-            instance.farmEntities.Add(explosion);
-            destNest.addPet(explosion);
+            Entity created = ((Entity)proto).GetClone();
+            created.init(assignID, visuals);
+            instance.farmEntities.Add(created);
+            destNest.addPet(created);
         }
         else if (proto.WhoAmI == EntityTypes.SHOP)
         {
-            TownShop explosion = ((TownShop)proto).GetClone();
-            explosion.mySlot = destSlot;
-            explosion.init(assignID, visuals);
-            instance.tradeEntities.Add(explosion);
-            Fireworks.instance.onEntity(explosion.pos + Landmark.instance.blockRoots[(int)explosion.mySlot.x]);
+            TownShop created = ((TownShop)proto).GetClone();
+            created.mySlot = destSlot;
+            created.init(assignID, visuals);
+            instance.tradeEntities.Add(created);
+            Fireworks.instance.onEntity(created.pos + Landmark.instance.blockRoots[(int)created.mySlot.x]);
         }
         else if (proto.WhoAmI == EntityTypes.DECOR)
         {
-            Decor explosion = ((Decor)proto).GetClone();
-            explosion.mySlot = destSlot;
-            explosion.init(assignID, visuals);
-            instance.decorEntities.Add(explosion);
+            Decor created = ((Decor)proto).GetClone();
+            created.mySlot = destSlot;
+            created.init(assignID, visuals);
+            instance.decorEntities.Add(created);
         }
 
 
@@ -833,7 +833,7 @@ public class PlayerEntities : MonoBehaviour
 
         for (int i = 0; i < Landmark.instance.blockRoots.Length; i ++)
         {
-            Landmark.rootNests.Add((Value)mapRoot.Invoke("CreateContainer", new object[]{true}));
+            Landmark.rootNests.Add(mapRoot.Invoke("CreateContainer", new object[]{true}));
             Landmark.rootNests[i].SetMember("width", (int)Entities.cSize * 7);
             Landmark.rootNests[i].SetMember("length", (int)Entities.cSize * 7);
             Landmark.rootNests[i].Invoke("moveTo", new object[]{(int)Landmark.instance.blockRoots[i].x, (int)Landmark.instance.blockRoots[i].y, 0});
@@ -841,7 +841,7 @@ public class PlayerEntities : MonoBehaviour
         }
         Landmark.rootNests[0].SetMember("length", (int)Entities.cSize * 5);
 
-        hotelBlock = (Value)mapRoot.Invoke("CreateContainer", new object[]{true});
+        hotelBlock = mapRoot.Invoke("CreateContainer", new object[]{true});
         hotelBlock.SetMember("width", (int)Entities.cSize * 2.75f);
         hotelBlock.SetMember("length", (int)Entities.cSize * 8);
         hotelBlock.Invoke("moveTo", new object[]{(int)Landmark.instance.blockRoots[0].x + (int)Entities.cSize * 5.5f, (int)Landmark.instance.blockRoots[0].y, 0});
@@ -854,7 +854,7 @@ public class PlayerEntities : MonoBehaviour
 
         for (int i = 0; i < 3; i ++)
         {
-            harborBlocks.Add((Value)mapRoot.Invoke("CreateContainer", new object[]{true}));
+            harborBlocks.Add(mapRoot.Invoke("CreateContainer", new object[]{true}));
         }
 
         harborBlocks[0].SetMember("width", (int)Entities.cSize * 2.75f);
@@ -1000,14 +1000,14 @@ public class PlayerEntities : MonoBehaviour
 
         if (instance.wilds != null)
         {
-            Dictionary<string, Plant> proto2 = Entities.getTagged();
+            Dictionary<string, Plant> wildProtos = Entities.getTagged();
             ob = new JSONObject(instance.wilds.text);
             bool revert = true;
             foreach (JSONObject o in ob.list)
             {
                 revert = !revert;
                 string[] cont = o.str.Split(new char[]{'_'});
-                if (!proto2.ContainsKey(cont[0]))
+                if (!wildProtos.ContainsKey(cont[0]))
                 {
                     continue;
                 }
@@ -1018,7 +1018,7 @@ public class PlayerEntities : MonoBehaviour
                         continue;
                     for (int i = wildCuts[cell]; i > 0 && cont[0] != string.Empty; i --)
                     {
-                        cont[0] = proto2[cont[0]].turnOnDestroy;
+                        cont[0] = wildProtos[cont[0]].turnOnDestroy;
                     }
                     if (cont [0] == string.Empty)
                     {
@@ -1026,7 +1026,7 @@ public class PlayerEntities : MonoBehaviour
                         continue;
                     }
                 }
-                Plant created = proto2[cont[0]].GetClone();
+                Plant created = wildProtos[cont[0]].GetClone();
                 instance.wildEntities.Add(created);
                 created.init(assignID, int.Parse (cont [1]), int.Parse (cont [2]));
                 created.revert = revert;
