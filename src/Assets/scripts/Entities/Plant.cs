@@ -99,11 +99,11 @@ public class Plant : EntityBase
             return;
         }
         this.playAnimation(this.treeStages[0]);
-        Value life = Visuals.GetMember("dataProvider");
-        long maxFruits = life.GetArraySize();
+        Value fruitList = Visuals.GetMember("dataProvider");
+        long maxFruits = fruitList.GetArraySize();
         for (uint i = 0; i < maxFruits; ++i)
         {
-            this.fruit.Add(life.GetElement(i));
+            this.fruit.Add(fruitList.GetElement(i));
             this.fruit[this.fruit.Count-1].SetMember("objectID", this.ID);
         }
         this.updatePercent();
@@ -419,9 +419,9 @@ public class Plant : EntityBase
             if (this.name == PlayerEntities.instance.plantEntities[i].name)
                 siblingHere = true;
             if (ofType == StateType.BUSY) {
-                int tq = PlayerEntities.instance.plantEntities[i].boostPrice();
-                if (tq < minPrice)
-                    minPrice = tq;
+                int price = PlayerEntities.instance.plantEntities[i].boostPrice();
+                if (price < minPrice)
+                    minPrice = price;
             }
         }
         if (correctEntities.Count == 0) {
