@@ -43,7 +43,7 @@ public class Petholder : EntityBase
         this.needResave = true;
     }
 
-    private bool stillPet()
+    private bool petsUnchanged()
     {
         for (int i = 0; i < this.petsInside.Count; ++i)
             if (this.petsInside[i].needResave)
@@ -164,7 +164,7 @@ public class Petholder : EntityBase
 
     public JSONObject serialize()
     {
-        if (this.lastSave != null && !this.needResave && this.stillPet())
+        if (this.lastSave != null && !this.needResave && this.petsUnchanged())
             return this.lastSave;
 
         JSONObject retData = new JSONObject(JSONObject.Type.OBJECT);
