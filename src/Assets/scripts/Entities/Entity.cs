@@ -227,7 +227,7 @@ public class Entity : EntityBase
             currentTimer = long.Parse(data.GetField("timer").str);
             if (currentTimer > Clocks.time && currentTimer - Clocks.time > currentState.timer * 60)
             {
-                currentTimer = (long)(Clocks.time + currentState.timer * 60);
+                currentTimer = Clocks.time + currentState.timer * 60;
             }
         }
         if (currentTimer < 0)
