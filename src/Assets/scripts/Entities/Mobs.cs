@@ -148,32 +148,32 @@ public class SingleMob : EntityBase
             pss.Add(new Vector2(curPos.x, curPos.y + 1));
         }
         
-            int nonbc = (int)curPos.x;
+            int slotX = (int)curPos.x;
             for (int i = 0; pss.Count<3 && i < Landmark.instance.blockRoots.Length; i++)
             {
-                if (i == nonbc || i > Landmark.townOwned && i != Landmark.instance.beachRoot)
+                if (i == slotX || i > Landmark.townOwned && i != Landmark.instance.beachRoot)
                 {
                     continue;
                 }
                 else
-                if (Landmark.instance.blockRoots[i].x == Landmark.instance.blockRoots[nonbc].x)
+                if (Landmark.instance.blockRoots[i].x == Landmark.instance.blockRoots[slotX].x)
                 {
-                    if (lastShift != OrArrow.up && curPos.y>1 && Landmark.instance.blockRoots[i].y > Landmark.instance.blockRoots[nonbc].y && Landmark.instance.blockRoots[i].y - Entities.cSize * 12 < Landmark.instance.blockRoots[nonbc].y)
+                    if (lastShift != OrArrow.up && curPos.y>1 && Landmark.instance.blockRoots[i].y > Landmark.instance.blockRoots[slotX].y && Landmark.instance.blockRoots[i].y - Entities.cSize * 12 < Landmark.instance.blockRoots[slotX].y)
                     {
                         pss.Add(new Vector2(i, curPos.y - 2));
                     }
-                    else if (lastShift != OrArrow.bottom && curPos.y<2 && Landmark.instance.blockRoots[i].y < Landmark.instance.blockRoots[nonbc].y && Landmark.instance.blockRoots[i].y + Entities.cSize * 12 > Landmark.instance.blockRoots[nonbc].y)
+                    else if (lastShift != OrArrow.bottom && curPos.y<2 && Landmark.instance.blockRoots[i].y < Landmark.instance.blockRoots[slotX].y && Landmark.instance.blockRoots[i].y + Entities.cSize * 12 > Landmark.instance.blockRoots[slotX].y)
                     {
                         pss.Add(new Vector2(i, curPos.y + 2));
                     }
                 }
-                else if (Landmark.instance.blockRoots[i].y == Landmark.instance.blockRoots[nonbc].y)
+                else if (Landmark.instance.blockRoots[i].y == Landmark.instance.blockRoots[slotX].y)
                 {
-                    if (lastShift != OrArrow.left && curPos.y%2!=0 && Landmark.instance.blockRoots[i].x > Landmark.instance.blockRoots[nonbc].x && Landmark.instance.blockRoots[i].x - Entities.cSize * 12 < Landmark.instance.blockRoots[nonbc].x)
+                    if (lastShift != OrArrow.left && curPos.y%2!=0 && Landmark.instance.blockRoots[i].x > Landmark.instance.blockRoots[slotX].x && Landmark.instance.blockRoots[i].x - Entities.cSize * 12 < Landmark.instance.blockRoots[slotX].x)
                     {
                         pss.Add(new Vector2(i, curPos.y - 1));
                     }
-                    else if (lastShift != OrArrow.right && curPos.y % 2 == 0 && Landmark.instance.blockRoots[i].x < Landmark.instance.blockRoots[nonbc].x && Landmark.instance.blockRoots[i].x + Entities.cSize * 12 > Landmark.instance.blockRoots[nonbc].x)
+                    else if (lastShift != OrArrow.right && curPos.y % 2 == 0 && Landmark.instance.blockRoots[i].x < Landmark.instance.blockRoots[slotX].x && Landmark.instance.blockRoots[i].x + Entities.cSize * 12 > Landmark.instance.blockRoots[slotX].x)
                     {
                         pss.Add(new Vector2(i, curPos.y + 1));
                     }
@@ -676,39 +676,39 @@ public class Mobs : MonoBehaviour
 
     public static string getRandomGood(TownShop shop)
     {
-        System.Collections.Generic.List<string> sm;
+        System.Collections.Generic.List<string> goods;
         if (shop != null)
         {
-            sm = shop.myGoods;
+            goods = shop.myGoods;
         }
         else
         {
-            sm = instance.nonShopGoods;
+            goods = instance.nonShopGoods;
         }
         List<string> filt = Entities.tradeFilter();
-        Dictionary<string, int> id = new Dictionary<string, int>();
-        for (int i = 0; i < sm.Count; i++)
+        Dictionary<string, int> wanted = new Dictionary<string, int>();
+        for (int i = 0; i < goods.Count; i++)
         {
-            if (filt.Contains(sm[i]))
+            if (filt.Contains(goods[i]))
             {
-                id[sm[i]] = 0;
+                wanted[goods[i]] = 0;
             }
         }
-        if (id.Count == 0)
+        if (wanted.Count == 0)
         {
-            return sm[0];
+            return goods[0];
         }
         for (int i = 0; i < instance.mobList.Count; i++)
         {
-            if (instance.mobList[i].goodNeeded != string.Empty && id.ContainsKey(instance.mobList[i].goodNeeded))
+            if (instance.mobList[i].goodNeeded != string.Empty && wanted.ContainsKey(instance.mobList[i].goodNeeded))
             {
-                id[instance.mobList[i].goodNeeded]++;
+                wanted[instance.mobList[i].goodNeeded]++;
             }
         }
 
         int min = int.MaxValue;
         List<string> co = new List<string>();
-        foreach (KeyValuePair<string, int> k in id)
+        foreach (KeyValuePair<string, int> k in wanted)
         {
             if (k.Value > min)
             {
@@ -749,11 +749,11 @@ public class Mobs : MonoBehaviour
         }
         else
         {
-            int go = PlayerEntities.getSingleCount("tr_trash");
-            int yo = Landmark.getThashLimit();
-            if (go < yo)
+            int trashCount = PlayerEntities.getSingleCount("tr_trash");
+            int trashLimit = Landmark.getThashLimit();
+            if (trashCount < trashLimit)
             {
-                if (UnityEngine.Random.value <= Mathf.Sqrt(yo-go) * 0.075f)
+                if (UnityEngine.Random.value <= Mathf.Sqrt(trashLimit-trashCount) * 0.075f)
                 {
                     Landmark.spawnGarbage(1);
                 }
