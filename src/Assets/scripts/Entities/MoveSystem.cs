@@ -97,7 +97,7 @@ public class MovementHandler
     {
         if (MovementHandler.movers == null || MovementHandler.movers.Count == 0 || PlayerEntities.loadInProgress || !MainMC.ready)
             return;
-        var carZero = false;
+        var reorderCity = false;
        
         var refreshNests = new List<int>();
 
@@ -123,9 +123,9 @@ public class MovementHandler
                 }
             }
 
-            if (!carZero)
+            if (!reorderCity)
                 if (MovementHandler.movers[i].mover.WhoAmI == EntityTypes.CAR || MovementHandler.movers[i].mover.WhoAmI == EntityTypes.SHIP || MovementHandler.movers[i].mover.WhoAmI == EntityTypes.MOB)
-                    carZero = true;
+                    reorderCity = true;
             
             if (Mathf.Abs(Vector2.Distance(MovementHandler.movers[i].mover.pos, MovementHandler.movers[i].points[0])) <= MovementHandler.movers[i].speed * ticks)
             {
@@ -139,36 +139,36 @@ public class MovementHandler
                     {
                         if (MovementHandler.movers[i].points[0].y < -995)
                         {
-                            int shopBro = ((SingleMob)MovementHandler.movers[i].mover).myShop;
-                            TownShop bro = (TownShop)PlayerEntities.GetByID(shopBro, EntityTypes.SHOP);
-                            if (bro != null)
+                            int shopID = ((SingleMob)MovementHandler.movers[i].mover).myShop;
+                            TownShop shop = (TownShop)PlayerEntities.GetByID(shopID, EntityTypes.SHOP);
+                            if (shop != null)
                             {
                                 if (MovementHandler.movers[i].mounted)
                                 {
                                     PlayerEntities.cityRoot.Invoke("addIsoChild", new object[] { MovementHandler.movers[i].mover.Visuals });
-                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos + (bro.pos + Landmark.instance.blockRoots[(int)bro.mySlot.x]);
+                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos + (shop.pos + Landmark.instance.blockRoots[(int)shop.mySlot.x]);
                                     ((SingleMob)MovementHandler.movers[i].mover).myShop = -100;
                                     ((SingleMob)MovementHandler.movers[i].mover).nested = false;
                                 }
                                 else
                                 {
-                                    bro.Visuals.Invoke("addIsoChild", new object[] { MovementHandler.movers[i].mover.Visuals });
-                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos - (bro.pos + Landmark.instance.blockRoots[(int)bro.mySlot.x]);
+                                    shop.Visuals.Invoke("addIsoChild", new object[] { MovementHandler.movers[i].mover.Visuals });
+                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos - (shop.pos + Landmark.instance.blockRoots[(int)shop.mySlot.x]);
                                     ((SingleMob)MovementHandler.movers[i].mover).nested = true;
                                 }
                             }
-                            else if (shopBro <= 0 && Landmark.rootNests.Count > -shopBro)
+                            else if (shopID <= 0 && Landmark.rootNests.Count > -shopID)
                             {
                                 if (MovementHandler.movers[i].mounted)
                                 {
                                     PlayerEntities.cityRoot.Invoke("addIsoChild", new object[] { MovementHandler.movers[i].mover.Visuals });
-                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos + Landmark.instance.blockRoots[-shopBro];
+                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos + Landmark.instance.blockRoots[-shopID];
                                     ((SingleMob)MovementHandler.movers[i].mover).myShop = -100;
                                 }
                                 else
                                 {
-                                    Landmark.rootNests[-shopBro].Invoke("addIsoChild", new object[] { MovementHandler.movers[i].mover.Visuals });
-                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos - Landmark.instance.blockRoots[-shopBro];
+                                    Landmark.rootNests[-shopID].Invoke("addIsoChild", new object[] { MovementHandler.movers[i].mover.Visuals });
+                                    MovementHandler.movers[i].mover.pos = MovementHandler.movers[i].mover.pos - Landmark.instance.blockRoots[-shopID];
                                 }
                             }
                             MovementHandler.movers[i].points.RemoveAt(0);
@@ -271,7 +271,7 @@ public class MovementHandler
         }
             
 
-        if (carZero)
+        if (reorderCity)
             PlayerEntities.cityRoot.Invoke("order", new object[0]);
     }
 
