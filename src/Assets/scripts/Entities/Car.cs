@@ -186,8 +186,8 @@ public class Car : EntityBase {
 		}
 		Vector2 target = tops [UnityEngine.Random.Range (0, tops.Count)];
 		Vector2 cross = Trailer.getCrossroad ((int)target.x, (int)target.y, moverType.wagon);
-		float sh = Mathf.Abs (cross.x - pos.x) - Mathf.Abs (cross.y-pos.y);
-		if (sh>0){
+		float dif = Mathf.Abs (cross.x - pos.x) - Mathf.Abs (cross.y-pos.y);
+		if (dif>0){
 			if (cross.x > pos.x)
 				lastShift = OrArrow.right;
 			else 
@@ -290,11 +290,11 @@ public class Car : EntityBase {
 		}
 	}
 	public JSONObject serialize(){
-		JSONObject ass = new JSONObject(JSONObject.Type.OBJECT);
-		ass.AddField ("lev",level.ToString());
+		JSONObject data = new JSONObject(JSONObject.Type.OBJECT);
+		data.AddField ("lev",level.ToString());
 		if (!delivery && asShop.currentJob != null && asShop.currentJob.timer!=0)
-			ass.AddField ("job", asShop.currentJob.serialize ());
-		return ass;
+			data.AddField ("job", asShop.currentJob.serialize ());
+		return data;
 	}
 
 	public void load(JSONObject obj){

@@ -29,16 +29,16 @@ public class CarPark : MonoBehaviour{
 	}
 
     public static JSONObject serialize(){
-        JSONObject ass = new JSONObject(JSONObject.Type.OBJECT);
+        JSONObject data = new JSONObject(JSONObject.Type.OBJECT);
 		if (instance.delivery.level > 0)
-			ass.AddField ("del", instance.delivery.serialize());
+			data.AddField ("del", instance.delivery.serialize());
 		if (instance.fruit.level > 0)
-			ass.AddField ("fru", instance.fruit.serialize());
+			data.AddField ("fru", instance.fruit.serialize());
 		if (instance.hotdog.level > 0)
-			ass.AddField ("dog", instance.hotdog.serialize());
+			data.AddField ("dog", instance.hotdog.serialize());
 		if (instance.icecream.level > 0)
-			ass.AddField ("ice", instance.icecream.serialize());
-        return ass;
+			data.AddField ("ice", instance.icecream.serialize());
+        return data;
     }
 
     public static void load( JSONObject save )
