@@ -124,7 +124,7 @@ public class Car : EntityBase {
         if (buyer == null || buyer.currentJob.requiredItems.Count == 0)
             MovementHandler.movers.Add(mover);
         else {
-            int moverID = PlayerItems.instance.AddSmoothStack(buyer.currentJob.requiredItems, PlayerEntities.premade[1], Visuals);
+            int moverID = PlayerItems.instance.AddSmoothStack(buyer.currentJob.requiredItems, PlayerEntities.premade[(int)premadeObject.Storage], Visuals);
             MovementHandler.onHold[moverID] = mover;
         }
     }
@@ -204,7 +204,7 @@ public class Car : EntityBase {
 		points.Add (Vector2.MoveTowards (points[0], cross, len * (0.3f + 0.7f*UnityEngine.Random.value)));
 		lastPoint = target;
 		if (init) {
-			int moverID = PlayerItems.instance.AddSmoothStack (asShop.currentJob.requiredItems, PlayerEntities.premade [1], Visuals);
+			int moverID = PlayerItems.instance.AddSmoothStack (asShop.currentJob.requiredItems, PlayerEntities.premade [(int)premadeObject.Storage], Visuals);
             pos.y = points[0].y;
             MovementHandler.onHold [moverID] = new SingleMover (this, points, false);
 		} else {

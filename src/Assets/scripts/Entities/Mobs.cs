@@ -806,7 +806,7 @@ public class Mobs : MonoBehaviour
             return;
         }
         decoSpawn = true;
-        CameraMovie.centerOn(PlayerEntities.premade[2]);
+        CameraMovie.centerOn(PlayerEntities.premade[(int)premadeObject.Hotel]);
         StartCoroutine(waitTillWave());
     }
 
