@@ -104,7 +104,7 @@ public class Harbor : MonoBehaviour {
                 if (phase == 5){
                     rewardExp.goFly(0);
                     rewardCoin.goFly(0);
-                    if (Traning.isActive && (int)Traning.currentState < 42){
+                    if (Traning.isActive && Traning.currentState < TranStates.HARBOR_3){
                         MovementHandler.followID = -1;
                         Traning.call(true);
                     }
