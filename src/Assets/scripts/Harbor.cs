@@ -7,7 +7,7 @@ public class Harbor : MonoBehaviour {
 	public static float reEnter;
 	public static int tourMove;
 	public static int phase;
-	public static int addSteps;
+	public static int tourSize;
     public static Dictionary<string, int> names;
 
 	public static Harbor instance;
@@ -164,14 +164,14 @@ public class Harbor : MonoBehaviour {
                 names.Add(Mobs.instance.mobNames[i], 0);
             }
         }
-        addSteps = Mobs.instance.walkers;
-        tourMove = addSteps;
+        tourSize = Mobs.instance.walkers;
+        tourMove = tourSize;
         if (!revert){
             PlayerItems.AddItem("coin", Hotel.profit * tourMove, PlayerEntities.premade[(int)premadeObject.Hotel], false);
             PlayerItems.AddItem("exp", Hotel.level * tourMove, PlayerEntities.premade[(int)premadeObject.Hotel], false);
             nextShip = Clocks.time + wait * 60;
         }
-		for (int i = 0; i < addSteps; i++){
+		for (int i = 0; i < tourSize; i++){
             List<Vector2> trail = new List<Vector2>();
             for (int j = 0; j < arrivalTrail.Count; j++){
                 trail.Add(arrivalTrail[j]);
