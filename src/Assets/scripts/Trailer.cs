@@ -5,12 +5,12 @@ public class Trailer
 {
 
     public static int cart = 120;
-    public static int thread;
+    public static int innerDelta;
 	public static int blockSize = 8;
 
 	public static void init()
 	{
-		thread = (int)Entities.cSize / 4;
+		innerDelta = (int)Entities.cSize / 4;
 	}
 
 	public static Vector2 getCrossroad(int block, int num, moverType mode = moverType.mob)
@@ -20,8 +20,8 @@ public class Trailer
         Vector2 res;
 		if (mode == moverType.mob)
         {
-            res = new Vector2 (Landmark.instance.blockRoots[block].x - thread,           // - and inner delta
-                               Landmark.instance.blockRoots[block].y - thread);
+            res = new Vector2 (Landmark.instance.blockRoots[block].x - innerDelta,           // - and inner delta
+                               Landmark.instance.blockRoots[block].y - innerDelta);
 			mod += 0.5f;
         }
         else if (mode == moverType.delivery)
