@@ -132,7 +132,7 @@ public class Traning
 
     public static bool mobLock
     {
-        get { return isActive && (int)currentState < 41; }
+        get { return isActive && currentState < TranStates.HARBOR_2; }
     }
     public static void checkPoint()
     {
@@ -696,7 +696,7 @@ public class Traning
             if (types[mCurState] == WaitFor.levelup || value == TranStates.HELLO_2)
                 window.Invoke("open");
 
-            if ((int)types[value] == 0 || value == TranStates.BAKECOLLECT)
+            if (types[value] == WaitFor.self || value == TranStates.BAKECOLLECT)
                 GUID.UIroot.Invoke("closeAllWindows");
 
             if ((types[mCurState] == WaitFor.self) != (types[value] == WaitFor.self))
@@ -716,7 +716,7 @@ public class Traning
                 else
                     setHand(true);
             }
-            else if ((int)types[mCurState] == 0 || types[mCurState] == WaitFor.cinematic)
+            else if (types[mCurState] == WaitFor.self || types[mCurState] == WaitFor.cinematic)
             {
                 arrowMap.Invoke("hide");
                 arrowFace.Invoke("hide");
@@ -754,7 +754,7 @@ public class Traning
         if (!isActive || saveStates == null || types == null) return;
 
         var state = mCurState;
-        while ((int)types[state] == 0 || types[state] == WaitFor.cinematic)
+        while (types[state] == WaitFor.self || types[state] == WaitFor.cinematic)
         {
             if (saveStates.Contains(state))
                 break;
