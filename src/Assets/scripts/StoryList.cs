@@ -389,18 +389,18 @@ public class StoryList : MonoBehaviour
         }
 
         Value targetButt = GUID.questMenu.GetMember("okButton");
-        ItemFly gamGam = PlayerItems.AddItem("exp", lastSeen.exp, targetButt);
-        gamGam.dropType = false;
-        gamGam.goFly();
+        ItemFly fly = PlayerItems.AddItem("exp", lastSeen.exp, targetButt);
+        fly.dropType = false;
+        fly.goFly();
         // Pick currency. If special
-        if (lastSeen.madeBy == qGenType.story) gamGam = PlayerItems.AddItem("ruby", lastSeen.reward, targetButt);
+        if (lastSeen.madeBy == qGenType.story) fly = PlayerItems.AddItem("ruby", lastSeen.reward, targetButt);
         else
         {
-            gamGam = PlayerItems.AddItem("coin", lastSeen.reward, targetButt);
+            fly = PlayerItems.AddItem("coin", lastSeen.reward, targetButt);
             if (!genTypes.Contains(lastSeen.madeBy)) genTypes.Add(lastSeen.madeBy);
         }
-        gamGam.dropType = false;
-        gamGam.goFly();
+        fly.dropType = false;
+        fly.goFly();
 
         // Remove and update everything
         lastSeen.done = true;
