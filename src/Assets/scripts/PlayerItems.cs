@@ -26,7 +26,7 @@ public class ItemFly
 	public int count;
 	public Scaleform.Value actualFrom;
 	public Scaleform.Value to;
-	public bool dropType;
+	public bool fromMap;
 	public bool toFace;
 
 	/// <summary>
@@ -37,7 +37,7 @@ public class ItemFly
 		itemName = inItems;
 		count = inCount;
 		actualFrom = inFrom;
-		dropType = mapFace;
+		fromMap = mapFace;
 		toFace = true;
 	}
 
@@ -50,14 +50,14 @@ public class ItemFly
 		count = inCount;
 		actualFrom = inFrom;
 		to = inTo;
-		dropType = true;
+		fromMap = true;
 		toFace = false;
 	}
 
 	public void goFly(int ID = 0)
 	{
 		Scaleform.Value from;
-		if (dropType)
+		if (fromMap)
 		{
 			// convert coordinates, because of another camera viewport
 			Vector2 fc = MainMC.getScreenCoords(actualFrom);

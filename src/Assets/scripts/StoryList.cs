@@ -390,7 +390,7 @@ public class StoryList : MonoBehaviour
 
         Value targetButt = GUID.questMenu.GetMember("okButton");
         ItemFly fly = PlayerItems.AddItem("exp", lastSeen.exp, targetButt);
-        fly.dropType = false;
+        fly.fromMap = false;
         fly.goFly();
         // Pick currency. If special
         if (lastSeen.madeBy == qGenType.story) fly = PlayerItems.AddItem("ruby", lastSeen.reward, targetButt);
@@ -399,7 +399,7 @@ public class StoryList : MonoBehaviour
             fly = PlayerItems.AddItem("coin", lastSeen.reward, targetButt);
             if (!genTypes.Contains(lastSeen.madeBy)) genTypes.Add(lastSeen.madeBy);
         }
-        fly.dropType = false;
+        fly.fromMap = false;
         fly.goFly();
 
         // Remove and update everything
