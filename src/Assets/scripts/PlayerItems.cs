@@ -210,7 +210,7 @@ public class PlayerItems : MonoBehaviour
 		dataVisuals = visuals.GetMember("dataProvider");
 		dataVisuals.SetArraySize((uint) Items.notHidden());
 
-		uint toSkip = 0;
+		uint slot = 0;
 		for(int i = 0; i < Items.instance.types.Length; i++)
 		{
 			if (!items.ContainsKey(Items.instance.types[i].name))
@@ -230,8 +230,8 @@ public class PlayerItems : MonoBehaviour
 			items[Items.instance.types[i].name].visuals.SetMember("enabled", items[Items.instance.types[i].name].count > 0);
 			items[Items.instance.types[i].name].visuals.SetMember("stateName", Items.instance.types[i].name);
 			items[Items.instance.types[i].name].count = items[Items.instance.types[i].name].count;
-			dataVisuals.SetElement(toSkip, items[Items.instance.types[i].name].visuals);
-			toSkip++;
+			dataVisuals.SetElement(slot, items[Items.instance.types[i].name].visuals);
+			slot++;
 		}
 
 		tabsOn = true;
