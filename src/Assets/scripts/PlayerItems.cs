@@ -640,8 +640,8 @@ public class PlayerItems : MonoBehaviour
 		int toThat = 0;
 		foreach(EntityDropItem item in items)
 		{
-			ItemType id = Items.GetItemType(item.itemType);
-			if (id.category != ItemCategory.HIDDEN && id.category != ItemCategory.TOOL)
+			ItemType iType = Items.GetItemType(item.itemType);
+			if (iType.category != ItemCategory.HIDDEN && iType.category != ItemCategory.TOOL)
 			{
 				toThat += item.maxCount;
 			}
