@@ -26,7 +26,7 @@ public class ItemFly
 	public int count;
 	public Scaleform.Value actualFrom;
 	public Scaleform.Value to;
-	public bool dropType;
+	public bool fromMap;
 	public bool toFace;
 
 	/// <summary>
@@ -37,7 +37,7 @@ public class ItemFly
 		itemName = inItems;
 		count = inCount;
 		actualFrom = inFrom;
-		dropType = mapFace;
+		fromMap = mapFace;
 		toFace = true;
 	}
 
@@ -50,14 +50,14 @@ public class ItemFly
 		count = inCount;
 		actualFrom = inFrom;
 		to = inTo;
-		dropType = true;
+		fromMap = true;
 		toFace = false;
 	}
 
 	public void goFly(int ID = 0)
 	{
 		Scaleform.Value from;
-		if (dropType)
+		if (fromMap)
 		{
 			// convert coordinates, because of another camera viewport
 			Vector2 fc = MainMC.getScreenCoords(actualFrom);
@@ -210,7 +210,7 @@ public class PlayerItems : MonoBehaviour
 		dataVisuals = visuals.GetMember("dataProvider");
 		dataVisuals.SetArraySize((uint) Items.notHidden());
 
-		uint toSkip = 0;
+		uint slot = 0;
 		for(int i = 0; i < Items.instance.types.Length; i++)
 		{
 			if (!items.ContainsKey(Items.instance.types[i].name))
@@ -230,8 +230,8 @@ public class PlayerItems : MonoBehaviour
 			items[Items.instance.types[i].name].visuals.SetMember("enabled", items[Items.instance.types[i].name].count > 0);
 			items[Items.instance.types[i].name].visuals.SetMember("stateName", Items.instance.types[i].name);
 			items[Items.instance.types[i].name].count = items[Items.instance.types[i].name].count;
-			dataVisuals.SetElement(toSkip, items[Items.instance.types[i].name].visuals);
-			toSkip++;
+			dataVisuals.SetElement(slot, items[Items.instance.types[i].name].visuals);
+			slot++;
 		}
 
 		tabsOn = true;
@@ -640,8 +640,8 @@ public class PlayerItems : MonoBehaviour
 		int toThat = 0;
 		foreach(EntityDropItem item in items)
 		{
-			ItemType id = Items.GetItemType(item.itemType);
-			if (id.category != ItemCategory.HIDDEN && id.category != ItemCategory.TOOL)
+			ItemType iType = Items.GetItemType(item.itemType);
+			if (iType.category != ItemCategory.HIDDEN && iType.category != ItemCategory.TOOL)
 			{
 				toThat += item.maxCount;
 			}
