@@ -265,7 +265,7 @@ public class Player: MonoBehaviour
 	
 	public static void giveDaily()
 	{
-		bonusVisuals=PlayerItems.AddItem(instance.bunusDays[BonusDayNum].typeName, instance.bunusDays[BonusDayNum].count, PlayerEntities.premade[4], false);
+		bonusVisuals=PlayerItems.AddItem(instance.bunusDays[BonusDayNum].typeName, instance.bunusDays[BonusDayNum].count, PlayerEntities.premade[(int)premadeObject.Port], false);
 	}
 	
 	

@@ -113,7 +113,7 @@ public class InterfaceMC : Scaleform.Movie {
 					GUID.toNAWindow();
 					return;
 				}
-				PlayerItems.pay(Hotel.instance.levelStats[Hotel.level].toNext, PlayerEntities.premade[2]);
+				PlayerItems.pay(Hotel.instance.levelStats[Hotel.level].toNext, PlayerEntities.premade[(int)premadeObject.Hotel]);
 				Fireworks.instance.onHotelGrade();
 				Hotel.level++;
 			}
@@ -123,7 +123,7 @@ public class InterfaceMC : Scaleform.Movie {
 				GUID.toNAWindow();
 				return;
 			}
-			PlayerItems.pay(upPrice.ToArray(), PlayerEntities.premade[1]);
+			PlayerItems.pay(upPrice.ToArray(), PlayerEntities.premade[(int)premadeObject.Storage]);
 			PlayerItems.gradeLevel++;
 			PlayerEntities.needResave = true;
 			PlayerItems.OnItemsUpdate(string.Empty, 0);
