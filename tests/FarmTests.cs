@@ -3,7 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// Farm jobs J8, J10-J13 on the new game's map: beds 27, 28 (wheat ripe), bakery 30, coop 31 with chickens 32, 33,
+// Farm jobs on the new game's map: beds 27, 28 (wheat ripe), bakery 30, coop 31 with chickens 32, 33,
 // apple tree 34, palm 38, stone 39, stump 40; storage -1.
 public class FarmTests
 {

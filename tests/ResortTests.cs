@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Resort jobs J17 harbor, J18 hotel, J19 decor, J20 land. Premade: hotel -2, port -4, sale sign -7.
+// Resort jobs: harbor, hotel, decor, land. Premade: hotel -2, port -4, sale sign -7.
 public class ResortTests
 {
 	// A game the game saved after the tutorial (first lines run in it), then edited as a later day's save would be.

@@ -3,7 +3,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
 
-// J1 start a new game and a saved one; J2 save and resume.
+// Start a new game and a saved one; save and resume.
 public class StartTests
 {
 	[Fact]
