@@ -114,13 +114,13 @@ public enum GridColors
 
 public enum TapjoyDisplayAdSize 
 {
-	[global::System.ComponentModel.Description("320x50")]
+	[System.ComponentModel.Description("320x50")]
 	SIZE_320X50, 
 	
-	[global::System.ComponentModel.Description("640x100")]
+	[System.ComponentModel.Description("640x100")]
 	SIZE_640X100, 
 	
-	[global::System.ComponentModel.Description("768x90")]
+	[System.ComponentModel.Description("768x90")]
 	SIZE_768X90
 }
 
@@ -128,9 +128,9 @@ public enum TapjoyDisplayAdSize
 
 public interface ITapjoyEvent
 {
-	void SendEventSucceeded(global::TapjoyEvent tapjoyEvent, bool contentIsAvailable);
+	void SendEventSucceeded(TapjoyEvent tapjoyEvent, bool contentIsAvailable);
 	
-	void SendEventFailed(global::TapjoyEvent tapjoyEvent, string error);
+	void SendEventFailed(TapjoyEvent tapjoyEvent, string error);
 }
 
 public enum changeViewType
