@@ -146,9 +146,9 @@ public class Landmark : MonoBehaviour
                 newTown++;
 
             if (Landmark.actualTownOwned + 1 >= Landmark.instance.beachRoot)
-                Landmark.rootNests[Landmark.actualTownOwned + 2].Invoke("addIsoChild", new object[] { PlayerEntities.premade[7] });
+                Landmark.rootNests[Landmark.actualTownOwned + 2].Invoke("addIsoChild", new object[] { PlayerEntities.premade[(int)premadeObject.SaleTab] });
             else
-                Landmark.rootNests[Landmark.actualTownOwned + 1].Invoke("addIsoChild", new object[] { PlayerEntities.premade[7] });
+                Landmark.rootNests[Landmark.actualTownOwned + 1].Invoke("addIsoChild", new object[] { PlayerEntities.premade[(int)premadeObject.SaleTab] });
 
             for (int i = 1; i <= newTown; i++)
             {

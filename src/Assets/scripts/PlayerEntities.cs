@@ -628,15 +628,15 @@ public class PlayerEntities : MonoBehaviour
         {
             if(!Traning.isActive)
                 CameraMovie.centerOn(premade[-tappedID]);
-            if (tappedID == -1)
+            if (tappedID == -(int)premadeObject.Storage)
             {
                 PlayerItems.resetStorage();
             }
-            else if (tappedID == -2)
+            else if (tappedID == -(int)premadeObject.Hotel)
             {
                 GUID.toHotel();
             }
-            else if (tappedID == -5 || tappedID == -4)
+            else if (tappedID == -(int)premadeObject.Ship || tappedID == -(int)premadeObject.Port)
             {
                 if (Harbor.nextShip < 0 && (Harbor.phase  == 3 || Traning.isActive))
                 {
@@ -647,17 +647,17 @@ public class PlayerEntities : MonoBehaviour
                 else
                     GUID.toPort();
             }
-            else if (tappedID == -7)
+            else if (tappedID == -(int)premadeObject.SaleTab)
             {
                 GUID.toTerr(true);
             }
-            else if (tappedID == -9 || tappedID == -8)
+            else if (tappedID == -(int)premadeObject.Mailbox || tappedID == -(int)premadeObject.Casino)
             {
                 GUID.toAlert(2);
             }
             Traning.call(true);
         }
-        else if (tappedID == -6)
+        else if (tappedID == -(int)premadeObject.RoadSign)
         {
             GUID.toTerr(true);
         }
@@ -743,22 +743,22 @@ public class PlayerEntities : MonoBehaviour
         Plant.harvest.iconID = Items.GetItemType("basket").iconID;
         Plant.cut = new EntityState();
 
-        premade[0] = createPremade(premadeObject.House, 15 * Entities.cSize, - 3 * Entities.cSize);
-        premade[1] = createPremade(premadeObject.Storage, 12 * Entities.cSize, 2 * Entities.cSize);
-        premade[4] = createPremade(premadeObject.Port, 34.25f * Entities.cSize, 10.2f * Entities.cSize);
-        premade[5] = createPremade(premadeObject.Ship, Harbor.instance.shipStay.x, Harbor.instance.shipStay.y);
-        premade[8] = createPremade(premadeObject.Casino, -29 * Entities.cSize, 4 * Entities.cSize);
+        premade[(int)premadeObject.House] = createPremade(premadeObject.House, 15 * Entities.cSize, - 3 * Entities.cSize);
+        premade[(int)premadeObject.Storage] = createPremade(premadeObject.Storage, 12 * Entities.cSize, 2 * Entities.cSize);
+        premade[(int)premadeObject.Port] = createPremade(premadeObject.Port, 34.25f * Entities.cSize, 10.2f * Entities.cSize);
+        premade[(int)premadeObject.Ship] = createPremade(premadeObject.Ship, Harbor.instance.shipStay.x, Harbor.instance.shipStay.y);
+        premade[(int)premadeObject.Casino] = createPremade(premadeObject.Casino, -29 * Entities.cSize, 4 * Entities.cSize);
 
-        premade[9] = createPremade(premadeObject.Mailbox, 14.5f * Entities.cSize, 7.5f * Entities.cSize);
-        premade[7] = createPremade(premadeObject.SaleTab, 6.65f * Entities.cSize, 3.1f * Entities.cSize);
+        premade[(int)premadeObject.Mailbox] = createPremade(premadeObject.Mailbox, 14.5f * Entities.cSize, 7.5f * Entities.cSize);
+        premade[(int)premadeObject.SaleTab] = createPremade(premadeObject.SaleTab, 6.65f * Entities.cSize, 3.1f * Entities.cSize);
 
-        cityRoot.Invoke("addIsoChild", new object[]{premade[5]});
-        Harbor.instance.ship.Visuals = premade[5];
+        cityRoot.Invoke("addIsoChild", new object[]{premade[(int)premadeObject.Ship]});
+        Harbor.instance.ship.Visuals = premade[(int)premadeObject.Ship];
         Harbor.instance.ship.ID = -5;
 
-        register(premade[0]);
-        premade[0].SetMember("enabled", false);
-        register(premade[1]);
+        register(premade[(int)premadeObject.House]);
+        premade[(int)premadeObject.House].SetMember("enabled", false);
+        register(premade[(int)premadeObject.Storage]);
 
         takenCells.Add(15998);
         takenCells.Add(15999);
@@ -845,12 +845,12 @@ public class PlayerEntities : MonoBehaviour
         hotelBlock.SetMember("width", (int)Entities.cSize * 2.75f);
         hotelBlock.SetMember("length", (int)Entities.cSize * 8);
         hotelBlock.Invoke("moveTo", new object[]{(int)Landmark.instance.blockRoots[0].x + (int)Entities.cSize * 5.5f, (int)Landmark.instance.blockRoots[0].y, 0});
-        premade[2] = createPremade(premadeObject.Hotel, 2.5f * Entities.cSize, 0);
-        hotelBlock.Invoke("addIsoChild", new object[]{premade[2]});
+        premade[(int)premadeObject.Hotel] = createPremade(premadeObject.Hotel, 2.5f * Entities.cSize, 0);
+        hotelBlock.Invoke("addIsoChild", new object[]{premade[(int)premadeObject.Hotel]});
         hotelBlock.SetMember("enabled", true);
 
-        premade[3] = createPremade(premadeObject.Hoteldec, (int)Landmark.instance.blockRoots[0].x + (int)Entities.cSize * 6, (int)Landmark.instance.blockRoots[0].y + (int)Entities.cSize * 3.5f);
-        premade[3].SetMember("enabled", false);
+        premade[(int)premadeObject.Hoteldec] = createPremade(premadeObject.Hoteldec, (int)Landmark.instance.blockRoots[0].x + (int)Entities.cSize * 6, (int)Landmark.instance.blockRoots[0].y + (int)Entities.cSize * 3.5f);
+        premade[(int)premadeObject.Hoteldec].SetMember("enabled", false);
 
         for (int i = 0; i < 3; i ++)
         {
@@ -1041,9 +1041,9 @@ public class PlayerEntities : MonoBehaviour
             Landmark.townOwned = 0;
 
         if (Landmark.townOwned == 0)
-            Landmark.rootNests[1].Invoke("addIsoChild", new object[]{premade[7]});
+            Landmark.rootNests[1].Invoke("addIsoChild", new object[]{premade[(int)premadeObject.SaleTab]});
         else
-            Landmark.rootNests[Landmark.townOwned + 2].Invoke("addIsoChild", new object[]{premade[7]});
+            Landmark.rootNests[Landmark.townOwned + 2].Invoke("addIsoChild", new object[]{premade[(int)premadeObject.SaleTab]});
 
         disableWilds();
 
@@ -1074,7 +1074,7 @@ public class PlayerEntities : MonoBehaviour
             item.Value.Invoke("order");
         }
         mapRoot.Invoke("order");
-        CameraMovie.quickCenter(premade[4]);
+        CameraMovie.quickCenter(premade[(int)premadeObject.Port]);
         maxTour();
     }
 

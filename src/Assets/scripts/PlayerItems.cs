@@ -362,7 +362,7 @@ public class PlayerItems : MonoBehaviour
 				toAdd.Add(new ItemStack(bonus.name, bonus.count));
 			}
 		}
-		instance.AddSmoothStack(toAdd, PlayerEntities.premade[2]);
+		instance.AddSmoothStack(toAdd, PlayerEntities.premade[(int)premadeObject.Hotel]);
 		Onliner.stat(true, good.item + ":" + good.price.ToString() + "/" + good.tag);
 		Player.totalPayment += Mathf.RoundToInt(good.price);
 		Profile.addOrder(orderID);

@@ -425,7 +425,7 @@ public class Traning
             PlayerEntities.hotelBlock.SetMember("enabled", true);
             for (int i = 0; i < PlayerEntities.instance.wildEntities.Count; i++)
                 PlayerEntities.instance.wildEntities[i].Visuals.SetMember("enabled", false);
-            activeClip = PlayerEntities.premade[2];
+            activeClip = PlayerEntities.premade[(int)premadeObject.Hotel];
         }
         else if (mCurState == TranStates.HOTELUP_2)
         {
@@ -454,8 +454,8 @@ public class Traning
         }
         else if (mCurState == TranStates.HARBOR_1)
         {
-            activeClip = PlayerEntities.premade[4];
-            PlayerEntities.premade[4].Invoke("bubble", 3, 1);
+            activeClip = PlayerEntities.premade[(int)premadeObject.Port];
+            PlayerEntities.premade[(int)premadeObject.Port].Invoke("bubble", 3, 1);
         }
         else if (mCurState == TranStates.SHOPBUILD_2)
         {
@@ -618,10 +618,10 @@ public class Traning
                 GUID.levelUp.GetMember("fbButton").SetMember("enabled", true);
                 GUID.levelUp.GetMember("fbButton").SetMember("alpha", 1);
 
-                PlayerEntities.premade[2].SetMember("enabled", true);
-                PlayerEntities.premade[4].SetMember("enabled", true);
-                PlayerEntities.premade[5].SetMember("enabled", true);
-                PlayerEntities.premade[3].SetMember("enabled", false);
+                PlayerEntities.premade[(int)premadeObject.Hotel].SetMember("enabled", true);
+                PlayerEntities.premade[(int)premadeObject.Port].SetMember("enabled", true);
+                PlayerEntities.premade[(int)premadeObject.Ship].SetMember("enabled", true);
+                PlayerEntities.premade[(int)premadeObject.Hoteldec].SetMember("enabled", false);
 
                 Mobs.decoSpawn = false;
                 PlayerEntities.hotelBlock.SetMember("enabled", true);
@@ -656,7 +656,7 @@ public class Traning
             }
 
             if (mCurState == TranStates.HARBOR_1)
-                PlayerEntities.premade[4].Invoke("bubble", -1, 1);
+                PlayerEntities.premade[(int)premadeObject.Port].Invoke("bubble", -1, 1);
             else if (mCurState == TranStates.DECORATE_7)
             {
                 var val = PlayerEntities.getSingleClip("dec_flowerbed", -2);
@@ -721,7 +721,7 @@ public class Traning
                 arrowMap.Invoke("hide");
                 arrowFace.Invoke("hide");
                 if (mCurState == TranStates.HARBOR_3)
-                    CameraMovie.centerOn(PlayerEntities.premade[2]);
+                    CameraMovie.centerOn(PlayerEntities.premade[(int)premadeObject.Hotel]);
             }
             else if (types[mCurState] == WaitFor.levelup)
             {
