@@ -517,10 +517,10 @@ public class PlayerItems : MonoBehaviour
 	public static void Unserialize()
 	{
 		items.Clear();
-		JSONObject jh = new JSONObject(instance.serializedItems);
-		foreach(string key in jh.keys)
+		JSONObject data = new JSONObject(instance.serializedItems);
+		foreach(string key in data.keys)
 		{
-			items[key] = new counter((int) jh.GetField(key).n);
+			items[key] = new counter((int) data.GetField(key).n);
 		}
 		OnItemsUpdate();
 	}
@@ -529,15 +529,15 @@ public class PlayerItems : MonoBehaviour
 	{
 		if (needResave || instance.serializedItems == string.Empty)
 		{
-			JSONObject jh = new JSONObject(JSONObject.Type.OBJECT);
+			JSONObject data = new JSONObject(JSONObject.Type.OBJECT);
 			foreach (KeyValuePair<string, counter> kvp in items) 
 			{
 				if (kvp.Value.count > 0)
 				{
-					jh.AddField(kvp.Key, kvp.Value.count);
+					data.AddField(kvp.Key, kvp.Value.count);
 	            }
 			}
-			instance.serializedItems = jh.print();
+			instance.serializedItems = data.print();
 			needResave = false;
 		}
 

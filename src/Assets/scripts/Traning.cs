@@ -725,8 +725,8 @@ public class Traning
             }
             else if (types[mCurState] == WaitFor.levelup)
             {
-                var stte = mCurState.ToString();
-                if (Player.instance.level < int.Parse(stte.Substring(stte.Length - 1)))
+                var stateName = mCurState.ToString();
+                if (Player.instance.level < int.Parse(stateName.Substring(stateName.Length - 1)))
                 {
                     window.Invoke("close");
                     arrowMap.Invoke("hide");

@@ -180,11 +180,11 @@ public class SingleMob : EntityBase
                 }
             }
         curPos=pss[UnityEngine.Random.Range(0, pss.Count)];
-        Vector2 nextt = Trailer.getCrossroad((int)curPos.x, (int)curPos.y, moverType.mob);
-        float dif = Mathf.Abs(nextt.x-pos.x)-Mathf.Abs(nextt.y-pos.y);
+        Vector2 cross = Trailer.getCrossroad((int)curPos.x, (int)curPos.y, moverType.mob);
+        float dif = Mathf.Abs(cross.x-pos.x)-Mathf.Abs(cross.y-pos.y);
         if (dif>0)
         {
-            if(nextt.x>pos.x)
+            if(cross.x>pos.x)
                 {
                 lastShift = OrArrow.right;
             }
@@ -195,7 +195,7 @@ public class SingleMob : EntityBase
         }
         else
         {
-            if (nextt.y < pos.y)
+            if (cross.y < pos.y)
             {
                 lastShift = OrArrow.up;
             }
@@ -215,7 +215,7 @@ public class SingleMob : EntityBase
 
             if ((curPos.y == 1 &&dif>0) || (curPos.y == 2 && dif<0)||(ts.name.EndsWith("_bar")&& (lastShift== OrArrow.bottom || lastShift == OrArrow.right)))
             {
-                ps.Add(nextt);
+                ps.Add(cross);
             }
             if (ts.name.EndsWith("_bar"))
             {
@@ -335,12 +335,12 @@ public class SingleMob : EntityBase
                         
                     }
                 }
-                ps.Add(nextt);
+                ps.Add(cross);
                 tradeOnReach = false;
             }
             else
             {
-                ps.Add(nextt);
+                ps.Add(cross);
                 tradeOnReach = false;
             }            
         }
